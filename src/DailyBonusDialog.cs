@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using Holoville.HOTween;
 using Holoville.HOTween.Plugins.Core;
-using UnityEngine.UI;
 
 /// <summary>
 /// Dialog that plays the daily bonus reveal: streak, multiplier, VIP bonus, then a counted-up

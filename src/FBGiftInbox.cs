@@ -211,8 +211,8 @@ public class FBGiftInbox : DialogView
 
         if (null != OnOpenGift)
         {
-            // Passes the total cell count, not the position of this request.
-            OnOpenGift(request, GiftCells.Count);
+            // Passes how many requests remain after this one, so the last one passes 0.
+            OnOpenGift(request, GiftCells.Count - 1 - GiftCells.FindIndex(c => c.Request == request));
         }
     }
 }

@@ -71,9 +71,11 @@ public class FBViralDialog : DialogView
         
         if(UserManager.Instance.GetExperiment("FBInvite") == (int)FBPromptGrouping.In_App_Request)
         {
+            FacebookManager.Instance.SendInvites(InviteTargets.Take(1).ToList(), count => InviteCallback(count, UserManager.Instance.GrantInviteBounty(count)));
         }
         else if(UserManager.Instance.GetExperiment("FBInvite") == (int)FBPromptGrouping.App_Request)
         {
+            FacebookManager.Instance.SendInvites(InviteTargets, count => InviteCallback(count, UserManager.Instance.GrantInviteBounty(count)));
         }
     }
     
@@ -261,5 +263,33 @@ public class FBViralDialog : DialogView
     
     private void SetButtonToState(tk2dUIItem button, FBViralButtonState state)
     {
+        // One click action per button, replaced with each state.
+        Action previous;
+        if (ButtonActions.TryGetValue(button, out previous))
+        {
+            button.OnClick -= previous;
+        }
+        Action action = null;
+        if (state != FBViralButtonState.Done && (!FB.IsLoggedIn || state == FBViralButtonState.LogIn || state == FBViralButtonState.LogInRequired))
+        {
+            action = () => FB.LogInWithReadPermissions("user_friends,email", result => { GrantLoginReward(); UpdateBlocks(); });
+        }
+        else if (state == FBViralButtonState.Like)
+        {
+            action = () => Application.OpenURL(PlatformConstants.FACEBOOK_LIKE_URL);
+        }
+        else if (state == FBViralButtonState.Invite)
+        {
+            action = InviteChain;
+        }
+        ButtonActions[button] = action;
+        button.OnClick += action;
+        tk2dSlicedSprite sprite = button.GetComponentInChildren<tk2dSlicedSprite>();
+        if (sprite != null)
+        {
+            sprite.SetSprite(state == FBViralButtonState.Done ? "ui_button_chrome_gray" : "ui_button_chrome_green");
+        }
     }
+
+    private readonly Dictionary<tk2dUIItem, Action> ButtonActions = new Dictionary<tk2dUIItem, Action>();
 }

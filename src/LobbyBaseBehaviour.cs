@@ -28,7 +28,7 @@ public abstract class LobbyBaseBehaviour : MonoBehaviour
 
 	protected CrossPromoConfig crossPromoConfig = new CrossPromoConfig();
 	private RemoteAssetManager AssetManager = new RemoteAssetManager();
-	protected IEnumerable<Engine.GameEvent> ActiveEvents { get; set; }
+	protected IEnumerable<GameEvent> ActiveEvents { get; set; }
 
 	public event Action ReloadLobby;
 
@@ -373,7 +373,7 @@ public abstract class LobbyBaseBehaviour : MonoBehaviour
 					info["message"] as string :
 					"Upgrade your app now for the latest improvements, fixes, and machines!";
 
-				RateAppConfig rateAppConfig = Engine.PlatformConstants.GetConfig<Engine.RateAppConfig>();
+				RateAppConfig rateAppConfig = PlatformConstants.GetConfig<Engine.RateAppConfig>();
 				string defaultUrl = rateAppConfig != null ?
 					rateAppConfig.Url :
 					"http://games.example/";
@@ -617,7 +617,7 @@ public abstract class LobbyBaseBehaviour : MonoBehaviour
 	{
 		UserManager.Instance.RegisterCrossPromoClick(promo);
 
-		string trackingLink = Engine.Util.SetAdjustParams(promo.LinkURL, promo.ID, "Game", Engine.PlatformConstants.LINK_SCHEME);
+		string trackingLink = Engine.Util.SetAdjustParams(promo.LinkURL, promo.ID, "Game", PlatformConstants.LINK_SCHEME);
 		Application.OpenURL(trackingLink);
 
 		StatsManager.Instance.LogEvent("CrossPromoClick", new Dictionary<string, object>
@@ -859,10 +859,10 @@ public abstract class LobbyBaseBehaviour : MonoBehaviour
 
 	public void CheckGameEventTriggers()
 	{
-		this.ActiveEvents = Engine.GameEventManager.Instance.GetValid();
+		this.ActiveEvents = GameEventManager.Instance.GetValid();
 		// ActiveEvents is replaced on every call. Events that are already active are not activated
 		// again.
-		foreach (Engine.GameEvent gameEvent in ActiveEvents)
+		foreach (GameEvent gameEvent in ActiveEvents)
 		{
 			if (!gameEvent.IsActive)
 			{

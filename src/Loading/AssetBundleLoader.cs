@@ -1,0 +1,61 @@
+using System.Collections;
+using UnityEngine;
+
+namespace Engine
+{
+	/// <summary>
+	/// Fetches one asset bundle through the engine's cache. With warmCache it only fills the cache;
+	/// otherwise it keeps the bundle and loads the named asset from it.
+	/// </summary>
+	public class AssetBundleLoader
+	{
+		public bool warmCache;
+		public WWW Request { get; private set; }
+		public AssetBundle Bundle { get; private set; }
+		public Object Asset { get; private set; }
+		public string Error { get; private set; }
+		public bool IsDone { get; private set; }
+
+		// Set by AssetBundleManager for its own background downloads; any other download was asked for by the player.
+		internal bool Background;
+
+		public float Progress
+		{
+			get { return IsDone ? 1f : (Request == null ? 0f : Request.progress); }
+		}
+
+		public IEnumerator LoadBundle(string url, int version, string assetName)
+		{
+			while (!Caching.ready)
+			{
+				yield return null;
+			}
+
+			Request = WWW.LoadFromCacheOrDownload(url, version);
+			yield return Request;
+
+			if (!string.IsNullOrEmpty(Request.error) || Request.assetBundle == null)
+			{
+				Error = Request.error ?? "Not an asset bundle";
+				Debug.LogError("Asset bundle " + url + " failed: " + Error);
+				IsDone = true;
+				AssetBundleManager.Instance.ReportLoadError(!Background);
+				yield break;
+			}
+
+			Bundle = Request.assetBundle;
+			if (warmCache)
+			{
+				Bundle.Unload(false);
+				Bundle = null;
+			}
+			else if (Bundle.Contains(assetName))
+			{
+				AssetBundleRequest assetRequest = Bundle.LoadAssetAsync(assetName);
+				yield return assetRequest;
+				Asset = assetRequest.asset;
+			}
+			IsDone = true;
+		}
+	}
+}

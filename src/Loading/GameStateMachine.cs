@@ -1,0 +1,88 @@
+using Facebook;
+using UnityEngine;
+
+namespace Engine
+{
+	/// <summary>A state of the game; entered and left by GameStateMachine.</summary>
+	public abstract class GameState
+	{
+		public virtual void Enter()
+		{
+		}
+
+		public virtual void Exit()
+		{
+		}
+	}
+
+	/// <summary>Holds the game's current state and moves between states.</summary>
+	public class GameStateMachine
+	{
+		private static GameStateMachine instance;
+
+		public static GameStateMachine Instance
+		{
+			get
+			{
+				if (instance == null)
+				{
+					instance = new GameStateMachine();
+				}
+				return instance;
+			}
+		}
+
+		public GameState CurrentState { get; private set; }
+
+		public void TransitionTo(GameState next)
+		{
+			Debug.Log("Game state: " + (CurrentState == null ? "none" : CurrentState.GetType().Name) + " -> " + next.GetType().Name);
+			if (CurrentState != null)
+			{
+				CurrentState.Exit();
+			}
+			CurrentState = next;
+			next.Enter();
+		}
+	}
+
+	/// <summary>The player is in the lobby scene.</summary>
+	public class LobbyGameState : GameState
+	{
+	}
+
+	/// <summary>
+	/// The game's loading start: loads (or makes and saves) the user, the game and bundle configs,
+	/// initialises the game events and Facebook, and loads the lobby, which then moves on to LobbyGameState.
+	/// </summary>
+	public class InitLoadingGameState : GameState
+	{
+		public override void Enter()
+		{
+			User user = UserManager.Instance.LoadUser();
+			bool isNew = user == null;
+			if (isNew)
+			{
+				user = new User { Credits = PlatformConstants.StartingCredits };
+			}
+			user.EnsureSetup(SystemInfo.deviceUniqueIdentifier);
+			UserManager.Instance.User = user;
+			if (isNew)
+			{
+				SlotMachine.ManagedMode mode = (SlotMachine.ManagedMode)UserManager.Instance.GetExperiment("ManagedUpDown");
+				user.SetupNewUser(mode == SlotMachine.ManagedMode.AutomaticManaged || mode == SlotMachine.ManagedMode.AutomaticManagedCyclic);
+			}
+
+			GameConfig.Load();
+			user.LastBundleConfig = BundleConfig.Load();
+			if (isNew)
+			{
+				UserManager.Instance.Save(true);
+			}
+
+			GameEventManager.Initialize();
+			FB.Init(() => UserManager.Instance.RaiseFBInitialized());
+			Application.LoadLevel("Lobby");
+		}
+	}
+}
