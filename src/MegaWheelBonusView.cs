@@ -182,11 +182,10 @@ public class MegaWheelBonusView : BonusView, IBonusView
 		// steps end on the planned angle.
 		whenToStopSpinning -= deceleration * Time.fixedDeltaTime;
 
-		// This adds a step count to seconds, so it is not measured in the same units as
-		// MaxDuration.
-		if (estimatedDuration + holdTime > MaxDuration)
+		// Warns when the planned spin, in seconds, runs past MaxDuration.
+		if (estimatedDurationInSeconds + holdTime > MaxDuration)
 		{
-			Debug.Log("MT - We have a problem: " + (estimatedDuration + holdTime));
+			Debug.Log("MT - We have a problem: " + (estimatedDurationInSeconds + holdTime));
 		}
 
 		WhenToStopSpinning = whenToStopSpinning;

@@ -58,9 +58,11 @@ public static class LobbyHost
 		LobbyOrthoLogic logic = lobby.AddComponent<LobbyOrthoLogic>();
 		logic.ScrollArea.scrollAxes = tk2dUIScrollableArea.Axes.XAxis;
 		logic.ScrollArea.VisibleAreaLength = 16f;
+		logic.ScrollArea.contentContainer = logic.PageContainer.gameObject;
 		logic.LobbyPagePrefab = Prefab<LobbyPage>("LobbyPage");
 		logic.LobbyWheelPrefab = Prefab<LobbyWheel>("LobbyWheel");
 		logic.FlyupTextPrefab = Prefab<FlyupText>("FlyupText");
+		logic.Music = Resources.Load<AudioClip>("Audio/LobbyMusic");
 		logic.LocalLobbyCardSprites.SpriteNames = BundleConfig.Load().Bundles.Where(b => b.LoadType == "Local").Select(b => b.Name).ToList();
 		logic.LevelView.gameObject.AddComponent<ExpandToArea>();
 		new GameObject("XPAttach").transform.SetParent(logic.LevelView.transform);
@@ -68,16 +70,22 @@ public static class LobbyHost
 		logic.Carousel.PrefabMapping = new[] { "CrossPromo", "Sale", "WatchToEarn" }
 			.Select((card, i) => new LobbyCarousel.CarouselPrefabMap { CarouselType = (CarouselType)i, Prefab = Resources.Load<GameObject>("DialogPrefabs/Carousel" + card + "Card") })
 			.ToArray();
+		logic.Carousel.PrefabMapping[2].Prefab.GetComponent<WatchToEarnLobbyLogic>().WatchToEarnButton.gameObject.SetActive(false);
 
-		Dress(lobby.AddComponent<HighRollerLobbyLogic>().HighRollerButton);
+		tk2dUIItem highRollerButton = lobby.AddComponent<HighRollerLobbyLogic>().HighRollerButton;
+		Dress(highRollerButton);
+		highRollerButton.GetComponentInChildren<tk2dSlicedSprite>(true).SetSprite("ui_button_chrome_gray");
 		lobby.AddComponent<FacebookLobbyLogic>().FlyupTextPrefab = logic.FlyupTextPrefab;
 		DailyBonusLobbyLogic daily = lobby.AddComponent<DailyBonusLobbyLogic>();
 		daily.FlyupTextPrefab = logic.FlyupTextPrefab;
 		Dress(daily.CollectButton);
 		Dress(daily.WatchButton);
-		lobby.AddComponent<PurchaseLobbyLogic>();
+		PurchaseLobbyLogic purchase = lobby.AddComponent<PurchaseLobbyLogic>();
+		foreach (tk2dUIItem button in new[] { purchase.PurchaseButton, purchase.PurchaseButtonLong })
+		{
+			new GameObject("Sprite").AddComponent<tk2dSprite>().transform.SetParent(button.transform);
+		}
 		lobby.AddComponent<VIPLobbyLogic>();
-		lobby.AddComponent<SaleLobbyLogic>();
 		lobby.SetActive(true);
 		return lobby;
 	}

@@ -12,7 +12,12 @@ using UnityEngine;
 /// </summary>
 public class FacebookManager
 {
-	public static FacebookManager Instance { get; set; } = new FacebookManager();
+	private static FacebookManager instance;
+	public static FacebookManager Instance
+	{
+		get { return instance ?? (instance = new FacebookManager()); }
+		set { instance = value; }
+	}
 
 	public FBUser LocalUser { get; private set; }
 
@@ -99,15 +104,16 @@ public class FacebookManager
 		});
 	}
 
-	/// <summary>Coroutine form of LoadRemoteOrCachedUser.</summary>
+	/// <summary>Coroutine form of LoadRemoteOrCachedUser; calls back on a later frame, as a network wait would.</summary>
 	public IEnumerator LoadLocalUser(Action<FBUser> callback)
 	{
 		bool done = false;
 		LoadRemoteOrCachedUser(user => done = true);
-		while (!done)
+		do
 		{
 			yield return null;
 		}
+		while (!done);
 		callback(LocalUser);
 	}
 

@@ -204,14 +204,11 @@ namespace Engine
 			return amount;
 		}
 
-		/// <summary>Friends who don't play and were not invited yet.</summary>
+		/// <summary>Friends who don't play and were not invited yet (the friends list is loaded when needed).</summary>
 		public List<FBFriend> GetValidInviteFriends()
 		{
 			List<FBFriend> result = new List<FBFriend>();
-			if (FacebookManager.Instance.LocalUser != null)
-			{
-				FacebookManager.Instance.GetNonAppFriends(list => result.AddRange(list.Cast<FBFriend>().Where(f => !HasFlag("Invited_" + f.Id))));
-			}
+			FacebookManager.Instance.GetNonAppFriends(list => result.AddRange(list.Cast<FBFriend>().Where(f => !HasFlag("Invited_" + f.Id))));
 			return result;
 		}
 

@@ -1,6 +1,6 @@
 // Stand-in for the Facebook SDK (FB, FBResult): logs in at once (the host's user grants what the data
-// file allows) and answers the graph calls and app requests from stubs/facebook-data.json. Sent requests
-// and deleted requests change that state for the rest of the run.
+// file allows; Init restores that login on a later run) and answers the graph calls and app requests
+// from stubs/facebook-data.json. Sent requests and deleted requests change that state for the rest of the run.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -64,6 +64,11 @@ public static class FB
 		Reset();
 	}
 
+	private static string SessionPath
+	{
+		get { return Path.Combine(UnityEngine.Application.persistentDataPath, "fb-session.json"); }
+	}
+
 	private static List<object> Requests
 	{
 		get { return (List<object>)Data["apprequests"]; }
@@ -85,6 +90,16 @@ public static class FB
 	public static void Init(Action onInitComplete)
 	{
 		IsInitialized = true;
+		if (File.Exists(SessionPath))
+		{
+			// Like the SDK, restores the login (and its permissions) kept from an earlier run on this device.
+			foreach (KeyValuePair<string, object> p in (Dictionary<string, object>)Json.Deserialize(File.ReadAllText(SessionPath)))
+			{
+				Permissions[p.Key] = (string)p.Value;
+			}
+			IsLoggedIn = true;
+			UserId = (string)((Dictionary<string, object>)Data["me"])["id"];
+		}
 		if (onInitComplete != null)
 		{
 			onInitComplete();
@@ -100,6 +115,7 @@ public static class FB
 		}
 		IsLoggedIn = true;
 		UserId = (string)((Dictionary<string, object>)Data["me"])["id"];
+		File.WriteAllText(SessionPath, Json.Serialize(Permissions));
 		Console.WriteLine("[FB] logged in as " + UserId + " (" + perms + ")");
 		callback(new FBResult(Json.Serialize(new Dictionary<string, object> { { "user_id", UserId }, { "permissions", Permissions } })));
 	}

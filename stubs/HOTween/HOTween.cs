@@ -51,6 +51,12 @@ namespace Holoville.HOTween
 			}
 		}
 
+		/// <summary>Drops every tween (EngineLoop.Reset).</summary>
+		internal static void Clear()
+		{
+			Running.Clear();
+		}
+
 		internal static void Remove(ABSTweenComponent c)
 		{
 			Running.Remove(c);

@@ -322,11 +322,12 @@ namespace UnityEngine
 			}
 		}
 
-		/// Destroys every object and clears the stand-in's records; OnFrame subscribers stay.
+		/// Destroys every object, drops running tweens and clears the stand-in's records; OnFrame subscribers stay.
 		public static void Reset()
 		{
 			Object.DestroyAll();
 			Coroutine.Running.Clear();
+			Holoville.HOTween.HOTween.Clear();
 			MonoBehaviour.ClearInvokes();
 			Time.Frames = 0;
 			Input.Reset();
