@@ -106,6 +106,7 @@ public class DailyBonusTests
 	public void ButtonCountsDownThenOffersRatingAndIsReadyAgain()
 	{
 		TestWorld.Reset();
+		UserManager.Instance.SetExperimentOverride("WatchToEarn", 0);
 		LobbyOrthoLogic lobby = StartWithoutStreak();
 		LobbyHost.Click("DailyBonusButton");
 		EngineLoop.Run(1.1f);
@@ -134,7 +135,6 @@ public class DailyBonusTests
 	public void WhileWaitingTheButtonOffersWatchToEarn()
 	{
 		TestWorld.Reset();
-		UserManager.Instance.SetExperimentOverride("WatchToEarn", 1);
 		LobbyOrthoLogic lobby = StartWithoutStreak();
 		LobbyHost.Click("DailyBonusButton");
 		double credits = TestWorld.User.Credits;
@@ -159,6 +159,7 @@ public class DailyBonusTests
 	public void WheelSpinsOnceStopsOnTheResultAndCloses()
 	{
 		TestWorld.Reset();
+		UserManager.Instance.SetExperimentOverride("WatchToEarn", 0);
 		LobbyOrthoLogic lobby = StartWithoutStreak();
 		GameConfig.Instance.ManagedGameConfig.DailyBonusType = "Wheel";
 		User user = TestWorld.User;
@@ -287,6 +288,7 @@ public class DailyBonusTests
 	public void WidgetCollectsCountsDownOffersTheVideoAndPulsesWhenReady()
 	{
 		TestWorld.Reset();
+		UserManager.Instance.SetExperimentOverride("WatchToEarn", 0);
 		LobbyOrthoLogic lobby = StartWithoutStreak();
 		DailyBonusLobbyLogic widget = lobby.GetComponent<DailyBonusLobbyLogic>();
 		tk2dSlicedSprite sprite = widget.CollectButton.GetComponentInChildren<tk2dSlicedSprite>();

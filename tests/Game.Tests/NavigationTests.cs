@@ -219,6 +219,7 @@ public class NavigationTests
 	public void CarouselShowsEachAvailableCardSpacingApartAndLogsClicksByKind()
 	{
 		TestWorld.Reset();
+		UserManager.Instance.SetExperimentOverride("WatchToEarn", 0);
 		LobbyCarousel carousel = TestWorld.StartLobby().Carousel;
 		Assert.Empty(CarouselCards(carousel));
 
@@ -289,7 +290,6 @@ public class NavigationTests
 	{
 		TestWorld.Reset();
 		StartSale();
-		UserManager.Instance.SetExperimentOverride("WatchToEarn", 1);
 		LobbyCarousel carousel = TestWorld.StartLobby().Carousel;
 		Assert.Equal(2, CarouselCards(carousel).Length);
 
