@@ -44,11 +44,6 @@ public class DailyBonusTests
 		get { return UnityEngine.Object.FindObjectOfType<UILogic>().DialogManager.Current; }
 	}
 
-	private static void NoErrors()
-	{
-		Assert.DoesNotContain(Debug.Messages, m => m.StartsWith("[Error] "));
-	}
-
 	[Fact]
 	public void CoinBonusIsCollectedOnceAndCountedUp()
 	{
@@ -82,7 +77,7 @@ public class DailyBonusTests
 		EngineLoop.Run(0.1f);
 		Assert.Equal(3100, user.Credits);
 		Assert.Equal(1, Count("collectDailyBonus"));
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -128,7 +123,7 @@ public class DailyBonusTests
 		Assert.Equal("Ready", lobby.DailyBonusText.text);
 		Assert.True(lobby.DailyBonusImage.gameObject.activeSelf);
 		Assert.False(lobby.RateAppPostBonusUI.gameObject.activeSelf);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -152,7 +147,7 @@ public class DailyBonusTests
 		Assert.Equal(credits + 250, TestWorld.User.Credits);
 		Assert.True(TestWorld.Logged("watchToEarnComplete"));
 		Assert.Null(CurrentDialog);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -203,7 +198,7 @@ public class DailyBonusTests
 		LobbyHost.Click("DailyBonusButton");
 		Assert.False(wheel.gameObject.activeSelf);
 		Assert.Matches(@"^3:59:\d\d$", lobby.DailyBonusText.text);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	private static DailyBonusDialog StartOnDay(double streak, int daysAgo, double vipPoints)
@@ -254,7 +249,7 @@ public class DailyBonusTests
 		StartWithoutReminder();
 		Assert.Null(CurrentDialog);
 		Assert.Equal(1, Count("Lobby_Started"));
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -281,7 +276,7 @@ public class DailyBonusTests
 		Assert.True(capped.StreakUnit.gameObject.activeSelf);
 		capped.CollectButton.Click();
 		Assert.Equal(7, TestWorld.User.GetResource("ConsecutiveDailyBonus").Count);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -323,7 +318,7 @@ public class DailyBonusTests
 		float y = widget.CollectButton.transform.localPosition.y;
 		EngineLoop.Run(0.2f);
 		Assert.NotEqual(y, widget.CollectButton.transform.localPosition.y);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -354,6 +349,6 @@ public class DailyBonusTests
 		EngineLoop.Run(1.1f);
 		widget.CollectButton.Click();
 		Assert.IsType<MultiPromoDialog>(CurrentDialog);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 }

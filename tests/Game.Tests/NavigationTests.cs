@@ -11,11 +11,6 @@ public class NavigationTests
 		return LobbyHost.Find<T>(bundle);
 	}
 
-	private static void NoErrors()
-	{
-		Assert.DoesNotContain(Debug.Messages, m => m.StartsWith("[Error] "));
-	}
-
 	private static int Count(string eventName, string key, object value)
 	{
 		return StatsManager.Instance.Events.Count(e => e.Name == eventName && Equals(e.Params[key], value));
@@ -74,7 +69,7 @@ public class NavigationTests
 		lobby.PrevPageButton.Click();
 		EngineLoop.Run(0.3f);
 		Assert.Equal(0f, lobby.PageContainer.position.x, 3);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -113,7 +108,7 @@ public class NavigationTests
 		Assert.Equal("LuckyWheel", target.MachineName);
 		Assert.Equal("Local", target.LoadType);
 		Assert.False(target.IsHighRoller);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -129,7 +124,7 @@ public class NavigationTests
 
 		Assert.Equal("MultiSlot", Application.LoadedLevels.Last());
 		Assert.Equal("GoldRush", MultiSlotLoader.TargetMachine);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -155,7 +150,7 @@ public class NavigationTests
 		Assert.Equal("SevensHigh", UnityEngine.Object.FindObjectOfType<LoadTarget>().MachineName);
 		Assert.Equal("Remote", UnityEngine.Object.FindObjectOfType<LoadTarget>().LoadType);
 		Assert.True(Caching.IsVersionCached(AssetBundleManager.GetBundleUrl(bundle), bundle.Version));
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -180,7 +175,7 @@ public class NavigationTests
 		TestWorld.Restart();
 		TestWorld.StartLobby();
 		Assert.Equal("ui_button_chrome_blue", HighRollerSprite(UnityEngine.Object.FindObjectOfType<HighRollerLobbyLogic>()));
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -212,7 +207,7 @@ public class NavigationTests
 		LoadTarget target = UnityEngine.Object.FindObjectOfType<LoadTarget>();
 		Assert.Equal("Penthouse", target.MachineName);
 		Assert.True(target.IsHighRoller);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -258,7 +253,7 @@ public class NavigationTests
 		Ads.AdNetwork.Load();
 		EngineLoop.Run(1.1f);
 		Assert.Equal(2, Count("watchToEarnButtonImpression", "source", "carousel"));
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -308,7 +303,7 @@ public class NavigationTests
 		carousel.RightScrollArrow.Click();
 		EngineLoop.Run(5.5f);
 		Assert.Equal(-18f, StripX(carousel), 3);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -329,6 +324,6 @@ public class NavigationTests
 		Assert.True(classic.IsCached());
 		Assert.Null(missing.LobbyBG);
 		Assert.False(missing.IsCached());
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 }

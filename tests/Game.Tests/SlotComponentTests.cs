@@ -31,7 +31,6 @@ public class SlotComponentTests
 	static bool On(Component c) => c.gameObject.activeSelf;
 	static void Run(float seconds) => EngineLoop.Run(seconds);
 	static void Frame() => EngineLoop.RunFrames(1);
-	static void NoErrors() => Assert.DoesNotContain(Debug.Messages, m => m.StartsWith("[Error] "));
 
 	[Fact]
 	public void BigWinDropsEachBannerInTurnAndClearsTheLast()
@@ -67,7 +66,7 @@ public class SlotComponentTests
 		win.OnShakeScreen += () => shaken = true;
 		win.RaiseShake();
 		Assert.True(shaken);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	static MegaWheelBonusView MakeWheel()
@@ -118,7 +117,7 @@ public class SlotComponentTests
 		Assert.Null(paid);
 		Run(4f);
 		Assert.True(paid == view.StateMachine.Winnings && TestWorld.User.Credits == credits + amount);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -137,7 +136,7 @@ public class SlotComponentTests
 			Assert.True(view.JackpotWinLayer.activeSelf == (stop == 7) && view.RegularWinLayer.activeSelf == (stop != 7));
 			Run(4f);
 		}
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -174,7 +173,7 @@ public class SlotComponentTests
 		Assert.Equal("Pachinko_Ball", ball.GetComponent<tk2dSprite>().CurrentSpriteName);
 		Frame();
 		Assert.True(ball == null);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -204,7 +203,7 @@ public class SlotComponentTests
 		help.PlayButton.Click();
 		Frame();
 		Assert.True(played && help == null);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -235,7 +234,7 @@ public class SlotComponentTests
 		tip.Hide();
 		Run(0.3f);
 		Assert.Equal(0f, scale());
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -284,7 +283,7 @@ public class SlotComponentTests
 		credits.ResumeUpdates();
 		Run(3.1f);
 		Assert.Equal("10", credits.CreditText.text);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -334,7 +333,7 @@ public class SlotComponentTests
 		Assert.Equal(0f, audio.Play(Clip) + audio.Play(Clip, 1, 2, 3) + audio.Play(own) + audio.PlaySound("CreditRoll_MusicLoop", "GoldRush"));
 		Assert.Null(audio.Loop(Clip, 1, 0, 4, Clip));
 		Assert.True(OneShots == 7 && !own.isPlaying && Object.FindObjectsOfType<AudioSource>().Length == sources);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -379,7 +378,7 @@ public class SlotComponentTests
 		info.CloseButton.Click();
 		Frame();
 		Assert.True(close == 1 && hooks == 2 && info == null);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -442,6 +441,6 @@ public class SlotComponentTests
 		Assert.True(Find("flashVFX(Clone)").position == new Vector3(61, 50, 586) && particles != null);
 		Run(0.6f);
 		Assert.True(Find("FXExpirationBehaviour") == null);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 }

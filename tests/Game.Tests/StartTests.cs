@@ -18,6 +18,7 @@ public class StartTests
 		Assert.True(TestWorld.Logged("Lobby_Started"));
 		Assert.True(TestWorld.Logged("Lobby_StartCompleted"));
 		Assert.IsType<LobbyGameState>(GameStateMachine.Instance.CurrentState);
+		TestWorld.NoErrors();
 	}
 
 	[Fact]

@@ -85,11 +85,6 @@ public class StartupTests : IDisposable
 		return StatsManager.Instance.Events.LastOrDefault(e => e.Name == name);
 	}
 
-	private static void NoErrors()
-	{
-		Assert.DoesNotContain(Debug.Messages, m => m.StartsWith("[Error] "));
-	}
-
 	[Fact]
 	public void UpdateNoticeOpensAndARequiredOneCannotBeDismissed()
 	{
@@ -112,7 +107,7 @@ public class StartupTests : IDisposable
 		Assert.True(LobbyHost.Click("ActionButton"));
 		Assert.Equal(PlatformConstants.GetConfig<RateAppConfig>().Url, Application.OpenedURLs.Last());
 		Assert.Same(dialog, Current);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -131,7 +126,7 @@ public class StartupTests : IDisposable
 		Start();
 		Assert.Equal(remote, Util.RemoteLobbyCardMap.Keys.OrderBy(n => n));
 		Assert.All(remote, name => Assert.Equal("Image", LobbyHost.Find<LobbyCard>(name).CardImage.CurrentSpriteName));
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -163,7 +158,7 @@ public class StartupTests : IDisposable
 		Assert.Equal(1, reloads);
 		Assert.Equal(credits + 5000, TestWorld.User.Credits);
 		Assert.Null(Front<UserModNotif>());
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -192,7 +187,7 @@ public class StartupTests : IDisposable
 		Assert.Equal("Image", Front<CrossPromoDialog>().Image.CurrentSpriteName);
 		Reenter();
 		Assert.Null(Front<CrossPromoDialog>());
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -234,7 +229,7 @@ public class StartupTests : IDisposable
 		Assert.Equal("return_to_lobby", Last("adHook").Params["hook"]);
 		Assert.True(MultiPromoConfig.Instance.Preloaded);
 		Assert.NotNull(MultiPromoConfig.Instance.GetImage(MultiPromoConfig.Instance.ValidMultiPromo.Entries[0].ImageURL));
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -258,7 +253,7 @@ public class StartupTests : IDisposable
 		TestWorld.Restart();
 		Start();
 		Assert.Equal(credits, TestWorld.User.Credits);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -287,7 +282,7 @@ public class StartupTests : IDisposable
 		Assert.False(TestWorld.Logged("pushRewardCollected"));
 		Application.SendQuit();
 		Assert.Equal("session_end", StatsManager.Instance.Events.Last().Name);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	// The Labor Day event as on 6 Sep 2015 (the stand-in's clock is the wall clock).
@@ -328,7 +323,7 @@ public class StartupTests : IDisposable
 		TestWorld.Restart();
 		Start(OnLaborDay);
 		Assert.Null(Front<LaborDayDialog>());
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -368,7 +363,7 @@ public class StartupTests : IDisposable
 		Assert.Contains("250", dialog.AmountText.text);
 		dialog.CloseButton.Click();
 		Assert.Equal("CreditsRollUp", OneShots.LastOneShot.name);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -396,6 +391,6 @@ public class StartupTests : IDisposable
 		Reenter();
 		Assert.False(PersistedLogicManager.Instance.JackpotResetRunning);
 		Assert.Contains("[Log] Jackpot reset logic suspended", Debug.Messages);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 }

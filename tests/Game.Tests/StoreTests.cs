@@ -39,11 +39,6 @@ public class StoreTests
 		return StatsManager.Instance.Events.Any(e => e.Name == name && Equals(e.Params[key], value));
 	}
 
-	private static void NoErrors()
-	{
-		Assert.DoesNotContain(Debug.Messages, m => m.StartsWith("[Error] "));
-	}
-
 	[Fact]
 	public void BuyButtonOpensTheStoreWithTheTiersPackagesAndCard()
 	{
@@ -73,7 +68,7 @@ public class StoreTests
 		Assert.Equal("28,600", row.CreditText.text);
 		Assert.Equal("10%", store.BonusPercentText.text.Replace(" ", ""));
 		Assert.Equal(1f, store.BonusPercentText.color.a);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -110,7 +105,7 @@ public class StoreTests
 		EngineLoop.Run(1);
 		Assert.True(PersistedLogicManager.Instance.JackpotResetRunning);
 		Assert.Equal(credits + 70000, TestWorld.User.Credits);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -173,7 +168,7 @@ public class StoreTests
 		vip.VIPLoungeButton.Click();
 		Assert.True(TestWorld.Logged("vipLobbyEnterClick"));
 		Assert.Equal("VIPLounge", Application.LoadedLevels.Last());
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -242,7 +237,7 @@ public class StoreTests
 		Assert.True(row.SaleSprite.activeSelf);
 		Assert.Equal("$74", row.ButtonDollarText.text);
 		Assert.Equal(".99", row.ButtonCentsText.text);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 
 	[Fact]
@@ -291,6 +286,6 @@ public class StoreTests
 		Assert.Equal("$99", store.PackageRows[0].ButtonDollarText.text);
 		Assert.False(store.PackageRows[0].SaleSprite.activeSelf);
 		Assert.False(widget.SaleButton.gameObject.activeSelf);
-		NoErrors();
+		TestWorld.NoErrors();
 	}
 }

@@ -71,6 +71,14 @@ public static class TestWorld
 		get { return UserManager.Instance.User; }
 	}
 
+	/// <summary>
+	/// The engine logs what a callback throws; a job that ran cleanly logged no error.
+	/// </summary>
+	public static void NoErrors()
+	{
+		Assert.DoesNotContain(UnityEngine.Debug.Messages, m => m.StartsWith("[Error] "));
+	}
+
 	public static bool Logged(string eventName)
 	{
 		return StatsManager.Instance.Events.Any(e => e.Name == eventName);
