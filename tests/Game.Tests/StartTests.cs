@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -36,5 +38,34 @@ public class StartTests
 		Assert.Equal(userId, TestWorld.User.UserID);
 		Assert.Equal(4321, TestWorld.User.Credits);
 		Assert.Equal("4,321", lobby.CreditView.CreditText.text);
+	}
+
+	[Fact]
+	public void HostCommandsDriveTheLobbyAndAnUnknownOneIsReported()
+	{
+		TestWorld.Reset();
+		LobbyHost.Start();
+		TextWriter console = Console.Out;
+		StringWriter output = new StringWriter();
+		Console.SetOut(output);
+		try
+		{
+			Assert.True(LobbyHost.Execute("wait 1"));
+			Assert.True(LobbyHost.Execute("show"));
+			Assert.True(LobbyHost.Execute("click Nothing"));
+			Assert.True(LobbyHost.Execute("click DailyBonusButton"));
+			Assert.True(LobbyHost.Execute("key Escape"));
+			Assert.False(LobbyHost.Execute("quit"));
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+
+		Assert.Contains("Unknown command or name: click Nothing", output.ToString());
+		Assert.Contains("text   CreditText: 2,000", output.ToString());
+		Assert.True(TestWorld.Logged("collectDailyBonus"));
+		Assert.True(Application.QuitCalled);
+		Assert.True(TestWorld.Logged("session_end"));
 	}
 }
