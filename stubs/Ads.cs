@@ -9,14 +9,11 @@ namespace Ads
 	public static class AdNetwork
 	{
 		public static bool HasAd { get; private set; }
-		public static int LoadCount { get; private set; }
-		public static int ShowCount { get; private set; }
 		public static event Action<float> CreditsRedeemed;
 
 		public static void Load()
 		{
 			HasAd = true;
-			LoadCount++;
 			Debug.Log("[Ads] ad loaded");
 		}
 
@@ -27,7 +24,6 @@ namespace Ads
 			HasAd = false;
 			if (had)
 			{
-				ShowCount++;
 				Debug.Log("[Ads] ad shown to the end");
 			}
 			onFinished(had);
@@ -46,8 +42,6 @@ namespace Ads
 		{
 			HasAd = false;
 			CreditsRedeemed = null;
-			LoadCount = 0;
-			ShowCount = 0;
 		}
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for the platform store (billing): every purchase answers unpaid (cancelled) on the next
-// frame, unless a test's own call sets AnswerPaid = true, or HoldAnswer = true to leave it unanswered.
+// frame, unless a test's own call sets AnswerPaid = true.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -9,7 +9,6 @@ namespace Store
 	public static class StoreStandIn
 	{
 		public static bool AnswerPaid;
-		public static bool HoldAnswer;
 		public static readonly List<string> Requests = new List<string>();
 		private static readonly List<Action> pending = new List<Action>();
 
@@ -28,10 +27,6 @@ namespace Store
 
 		private static void Answer()
 		{
-			if (HoldAnswer)
-			{
-				return;
-			}
 			EngineLoop.OnFrame -= Answer;
 			List<Action> answers = new List<Action>(pending);
 			pending.Clear();
@@ -42,7 +37,6 @@ namespace Store
 		{
 			EngineLoop.OnFrame -= Answer;
 			AnswerPaid = false;
-			HoldAnswer = false;
 			Requests.Clear();
 			pending.Clear();
 		}

@@ -101,8 +101,7 @@ public static class LobbyHost
 
 	private static T Prefab<T>(string name) where T : Component
 	{
-		GameObject prefab = Resources.Load<GameObject>("DialogPrefabs/" + name);
-		return prefab == null ? null : prefab.GetComponent<T>();
+		return Resources.Load<GameObject>("DialogPrefabs/" + name).GetComponent<T>();
 	}
 
 	/// <summary>

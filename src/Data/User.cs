@@ -73,15 +73,7 @@ namespace Engine
 		[JsonIgnore]
 		public BundleConfig LastBundleConfig
 		{
-			get
-			{
-				if (lastBundleConfig == null)
-				{
-					lastBundleConfig = BundleConfig.Load();
-				}
-				return lastBundleConfig;
-			}
-			set { lastBundleConfig = value; }
+			get { return lastBundleConfig ?? (lastBundleConfig = BundleConfig.Load()); }
 		}
 
 		public bool CheckLevelUp(bool silent)
@@ -124,6 +116,19 @@ namespace Engine
 			GetResource(name).Count = 1;
 		}
 
+		public bool HasFlag(string name)
+		{
+			Resource resource;
+			return Resources.TryGetValue(name, out resource) && resource.Count > 0;
+		}
+
+		/// <summary>Adds credits to the balance and tracks where they came from.</summary>
+		public void GrantCredits(double amount, string source)
+		{
+			Credits += amount;
+			Stats.TrackInflow(source, amount);
+		}
+
 		public DateTime? GetDate(string key)
 		{
 			DateTime date;
@@ -142,9 +147,8 @@ namespace Engine
 				return null;
 			}
 			Resource bonus = new Resource { Name = "Credits", Count = Level.DailyBonus + DailyBonusCreditBuff };
-			UpdateResource(bonus);
+			GrantCredits(bonus.Count, "dailyBonus");
 			LastCollection = DateTime.Now;
-			Stats.TrackInflow("dailyBonus", bonus.Count);
 			return bonus;
 		}
 
@@ -205,19 +209,12 @@ namespace Engine
 
 		public void TrackInflow(string source, double amount)
 		{
-			Add(Inflow, source, amount);
+			Util.AddToTotal(Inflow, source, amount);
 		}
 
 		public void TrackVIPPointInflow(string source, double amount)
 		{
-			Add(VIPPointInflow, source, amount);
-		}
-
-		private static void Add(Dictionary<string, double> totals, string source, double amount)
-		{
-			double total;
-			totals.TryGetValue(source, out total);
-			totals[source] = total + amount;
+			Util.AddToTotal(VIPPointInflow, source, amount);
 		}
 	}
 

@@ -22,12 +22,11 @@ namespace Engine
 			OptionalDecimals
 		}
 
-		public const string PromoPlatform = "Android";
-
 		public static Dictionary<string, Texture2D> RemoteLobbyCardMap = new Dictionary<string, Texture2D>();
 
 		internal static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions
 		{
+			IncludeFields = true,
 			PropertyNameCaseInsensitive = true,
 			WriteIndented = true,
 			Converters = { new JsonStringEnumConverter() }
@@ -57,7 +56,15 @@ namespace Engine
 
 		public static string GetPromoPlatform()
 		{
-			return PromoPlatform;
+			return "Android";
+		}
+
+		/// <summary>Adds amount to the running total kept under key.</summary>
+		internal static void AddToTotal(Dictionary<string, double> totals, string key, double amount)
+		{
+			double total;
+			totals.TryGetValue(key, out total);
+			totals[key] = total + amount;
 		}
 
 		public static string SetAdjustParams(string url, string id, string source, string scheme)

@@ -5,14 +5,13 @@ namespace Engine
 {
 	/// <summary>
 	/// Fetches one asset bundle through the engine's cache. With warmCache it only fills the cache;
-	/// otherwise it keeps the bundle and loads the named asset from it.
+	/// otherwise it keeps the bundle.
 	/// </summary>
 	public class AssetBundleLoader
 	{
 		public bool warmCache;
 		public WWW Request { get; private set; }
 		public AssetBundle Bundle { get; private set; }
-		public Object Asset { get; private set; }
 		public string Error { get; private set; }
 		public bool IsDone { get; private set; }
 
@@ -43,17 +42,13 @@ namespace Engine
 				yield break;
 			}
 
-			Bundle = Request.assetBundle;
 			if (warmCache)
 			{
-				Bundle.Unload(false);
-				Bundle = null;
+				Request.assetBundle.Unload(false);
 			}
-			else if (Bundle.Contains(assetName))
+			else
 			{
-				AssetBundleRequest assetRequest = Bundle.LoadAssetAsync(assetName);
-				yield return assetRequest;
-				Asset = assetRequest.asset;
+				Bundle = Request.assetBundle;
 			}
 			IsDone = true;
 		}

@@ -15,14 +15,7 @@ namespace Engine
 
 		public static AssetBundleManager Instance
 		{
-			get
-			{
-				if (instance == null)
-				{
-					instance = new AssetBundleManager();
-				}
-				return instance;
-			}
+			get { return instance ?? (instance = new AssetBundleManager()); }
 		}
 
 		public event Action OnLoadError;
@@ -53,7 +46,7 @@ namespace Engine
 		{
 			foreach (BundleDescription bundle in UserManager.Instance.User.LastBundleConfig.Bundles)
 			{
-				if (bundle.LoadType == "Remote" && !queue.Contains(bundle) && !Caching.IsVersionCached(GetBundleUrl(bundle), (int)bundle.Version))
+				if (bundle.LoadType == "Remote" && !queue.Contains(bundle) && !Caching.IsVersionCached(GetBundleUrl(bundle), bundle.Version))
 				{
 					Debug.Log("Queued download of " + bundle.Name);
 					queue.Enqueue(bundle);
@@ -73,7 +66,7 @@ namespace Engine
 
 				BundleDescription bundle = queue.Dequeue();
 				AssetBundleLoader loader = new AssetBundleLoader { warmCache = true, Background = true };
-				yield return loader.LoadBundle(GetBundleUrl(bundle), (int)bundle.Version, bundle.Name + "Machine");
+				yield return loader.LoadBundle(GetBundleUrl(bundle), bundle.Version, bundle.Name + "Machine");
 				Debug.Log("Preloaded " + bundle.Name + (loader.Error == null ? "" : " failed: " + loader.Error));
 			}
 		}

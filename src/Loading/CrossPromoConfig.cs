@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Text.Json;
-using System.Text.Json.Serialization;
 using UnityEngine;
 
 namespace Engine
@@ -17,14 +16,11 @@ namespace Engine
 			public List<CrossPromotion> CrossPromotions { get; set; }
 		}
 
-		internal static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions
+		public bool Loaded
 		{
-			IncludeFields = true,
-			PropertyNameCaseInsensitive = true,
-			Converters = { new JsonStringEnumConverter() }
-		};
+			get { return CrossPromotions != null; }
+		}
 
-		public bool Loaded { get; private set; }
 		public List<CrossPromotion> CrossPromotions { get; private set; }
 
 		public IEnumerator LoadFromWeb()
@@ -38,7 +34,7 @@ namespace Engine
 				yield break;
 			}
 
-			CrossPromotions = JsonSerializer.Deserialize<ConfigFile>(www.text, JsonOptions).CrossPromotions;
+			CrossPromotions = JsonSerializer.Deserialize<ConfigFile>(www.text, Util.JsonOptions).CrossPromotions;
 			foreach (CrossPromotion promo in CrossPromotions)
 			{
 				promo.ImageURL = RemoteAssetManager.Resolve(url, promo.ImageURL);
@@ -47,7 +43,6 @@ namespace Engine
 				promo.ClassicOocURL = RemoteAssetManager.Resolve(url, promo.ClassicOocURL);
 				promo.ClassicLobbyURL = RemoteAssetManager.Resolve(url, promo.ClassicLobbyURL);
 			}
-			Loaded = true;
 		}
 	}
 }

@@ -22,14 +22,7 @@ namespace Engine
 
 		public static GameStateMachine Instance
 		{
-			get
-			{
-				if (instance == null)
-				{
-					instance = new GameStateMachine();
-				}
-				return instance;
-			}
+			get { return instance ?? (instance = new GameStateMachine()); }
 		}
 
 		public GameState CurrentState { get; private set; }
@@ -59,6 +52,7 @@ namespace Engine
 	{
 		public override void Enter()
 		{
+			GameConfig.Load();
 			User user = UserManager.Instance.LoadUser();
 			bool isNew = user == null;
 			if (isNew)
@@ -71,12 +65,6 @@ namespace Engine
 			{
 				SlotMachine.ManagedMode mode = (SlotMachine.ManagedMode)UserManager.Instance.GetExperiment("ManagedUpDown");
 				user.SetupNewUser(mode == SlotMachine.ManagedMode.AutomaticManaged || mode == SlotMachine.ManagedMode.AutomaticManagedCyclic);
-			}
-
-			GameConfig.Load();
-			user.LastBundleConfig = BundleConfig.Load();
-			if (isNew)
-			{
 				UserManager.Instance.Save(true);
 			}
 

@@ -39,17 +39,14 @@ namespace Engine
 
 		public static MultiPromoConfig Instance
 		{
-			get
-			{
-				if (instance == null)
-				{
-					instance = new MultiPromoConfig();
-				}
-				return instance;
-			}
+			get { return instance ?? (instance = new MultiPromoConfig()); }
 		}
 
-		public bool Loaded { get; private set; }
+		public bool Loaded
+		{
+			get { return ValidMultiPromo != null; }
+		}
+
 		public bool Preloaded { get; private set; }
 		public MultiPromo ValidMultiPromo { get; private set; }
 		public event Action OnPreloadComplete;
@@ -68,7 +65,7 @@ namespace Engine
 				yield break;
 			}
 
-			List<MultiPromo> promos = JsonSerializer.Deserialize<ConfigFile>(www.text, CrossPromoConfig.JsonOptions).MultiPromos;
+			List<MultiPromo> promos = JsonSerializer.Deserialize<ConfigFile>(www.text, Util.JsonOptions).MultiPromos;
 			ValidMultiPromo = promos.Find(p => p.StartDate <= DateTime.Now && DateTime.Now < p.EndDate);
 			if (ValidMultiPromo != null)
 			{
@@ -77,7 +74,6 @@ namespace Engine
 					entry.ImageURL = RemoteAssetManager.Resolve(url, entry.ImageURL);
 				}
 			}
-			Loaded = ValidMultiPromo != null;
 		}
 
 		public IEnumerator PreloadEntryImage(string url)

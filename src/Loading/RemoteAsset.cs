@@ -6,15 +6,13 @@ using Facebook.MiniJSON;
 namespace Engine
 {
 	/// <summary>
-	/// A file fetched from the content server by RemoteAssetManager: its bytes or the error, then OnComplete.
+	/// A file fetched from the content server by RemoteAssetManager: its bytes (null when it failed), then OnComplete.
 	/// </summary>
 	public class RemoteAsset : IDisposable
 	{
 		public string Url { get; internal set; }
 		public int Version { get; internal set; }
-		public string Error { get; private set; }
 		public byte[] Bytes { get; private set; }
-		public bool IsDone { get; private set; }
 
 		public event Action<RemoteAsset> OnComplete;
 
@@ -23,15 +21,13 @@ namespace Engine
 			get { return Bytes == null ? null : Encoding.UTF8.GetString(Bytes); }
 		}
 
-		internal void Complete(string error, byte[] bytes)
+		internal void Complete(byte[] bytes)
 		{
-			Error = error;
-			Bytes = error == null ? bytes : null;
+			Bytes = bytes;
 			if (Bytes != null)
 			{
 				OnLoaded();
 			}
-			IsDone = true;
 			if (OnComplete != null)
 			{
 				OnComplete(this);
@@ -64,18 +60,6 @@ namespace Engine
 		{
 			Data = null;
 			base.Dispose();
-		}
-	}
-
-	/// <summary>A remote image, decoded into Texture.</summary>
-	public class RemoteTexture : RemoteAsset
-	{
-		public UnityEngine.Texture2D Texture { get; private set; }
-
-		protected override void OnLoaded()
-		{
-			UnityEngine.Texture2D texture = new UnityEngine.Texture2D(2, 2);
-			Texture = texture.LoadImage(Bytes) ? texture : null;
 		}
 	}
 }

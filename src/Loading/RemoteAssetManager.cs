@@ -53,7 +53,7 @@ namespace Engine
 			CacheEntry entry;
 			if (cache.TryGetValue(asset.Url, out entry) && entry.Version >= asset.Version && (DateTime.Now - entry.Time).TotalMinutes < minCache)
 			{
-				asset.Complete(null, entry.Bytes);
+				asset.Complete(entry.Bytes);
 				yield break;
 			}
 
@@ -62,12 +62,12 @@ namespace Engine
 			if (string.IsNullOrEmpty(www.error))
 			{
 				cache[asset.Url] = new CacheEntry { Version = asset.Version, Time = DateTime.Now, Bytes = www.bytes };
-				asset.Complete(null, www.bytes);
+				asset.Complete(www.bytes);
 			}
 			else
 			{
 				Debug.Log("Remote asset " + asset.Url + ": " + www.error);
-				asset.Complete(www.error, null);
+				asset.Complete(null);
 			}
 			www.Dispose();
 		}

@@ -15,7 +15,7 @@ namespace Engine
 		public IEnumerator Load(BundleDescription bundle)
 		{
 			AssetBundleLoader loader = new AssetBundleLoader();
-			yield return loader.LoadBundle(AssetBundleManager.GetBundleUrl(bundle), (int)bundle.Version, bundle.Name + "Machine");
+			yield return loader.LoadBundle(AssetBundleManager.GetBundleUrl(bundle), bundle.Version, bundle.Name + "Machine");
 			if (loader.Bundle != null)
 			{
 				Bundle = loader.Bundle;

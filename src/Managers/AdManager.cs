@@ -61,9 +61,7 @@ namespace Engine
 
 		private void Network_CreditsRedeemed(float credits)
 		{
-			User user = UserManager.Instance.User;
-			user.Credits += credits;
-			user.Stats.TrackInflow("adCredits", credits);
+			UserManager.Instance.User.GrantCredits(credits, "adCredits");
 			UserManager.Instance.Save(true);
 			if (OnCreditsRedeemed != null)
 			{
@@ -107,9 +105,7 @@ namespace Engine
 				if (finished)
 				{
 					credits = WatchToEarnCredits;
-					User user = UserManager.Instance.User;
-					user.Credits += credits;
-					user.Stats.TrackInflow("watchToEarn", credits);
+					UserManager.Instance.User.GrantCredits(credits, "watchToEarn");
 					UserManager.Instance.Save(true);
 					LogEvent("watchToEarnComplete", source);
 				}

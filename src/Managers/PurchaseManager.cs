@@ -53,8 +53,8 @@ namespace Engine
 		{
 			if (pages == null)
 			{
-				string json = JsonDocument.Parse(Resources.Load<TextAsset>("StorePackages").text).RootElement.GetProperty("Pages").GetRawText();
-				pages = JsonSerializer.Deserialize<Dictionary<string, List<CreditPackage>>>(json, new JsonSerializerOptions { IncludeFields = true });
+				pages = JsonDocument.Parse(Resources.Load<TextAsset>("StorePackages").text).RootElement.GetProperty("Pages")
+					.Deserialize<Dictionary<string, List<CreditPackage>>>(Util.JsonOptions);
 			}
 			Sale sale = SaleManager.Instance.ActiveSale;
 			return pages[page].Take(count).Select(p => new CreditPackage
@@ -97,8 +97,7 @@ namespace Engine
 		private void Grant(CreditPackage package, string source)
 		{
 			User user = UserManager.Instance.User;
-			user.Credits += package.Quantity;
-			user.Stats.TrackInflow("purchase", package.Quantity);
+			user.GrantCredits(package.Quantity, "purchase");
 			user.Stats.PayerStatus = true;
 			VIPPackage vip = package as VIPPackage;
 			if (vip != null)

@@ -13,8 +13,7 @@ namespace Engine
 
 		public bool IsUserEligible(User user)
 		{
-			string flag = "CollectedPush_" + ID;
-			return !(user.Resources.ContainsKey(flag) && user.GetResource(flag).Count > 0);
+			return !user.HasFlag("CollectedPush_" + ID);
 		}
 	}
 

@@ -32,9 +32,7 @@ namespace Engine
 
 		private SaleManager()
 		{
-			TextAsset asset = Resources.Load<TextAsset>("Sales");
-			Sales = asset == null ? new List<Sale>() :
-				JsonSerializer.Deserialize<List<Sale>>(JsonDocument.Parse(asset.text).RootElement.GetProperty("Sales").GetRawText(), new JsonSerializerOptions { IncludeFields = true });
+			Sales = JsonDocument.Parse(Resources.Load<TextAsset>("Sales").text).RootElement.GetProperty("Sales").Deserialize<List<Sale>>(Util.JsonOptions);
 		}
 
 		public Sale ActiveSale

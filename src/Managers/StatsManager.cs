@@ -69,9 +69,7 @@ namespace Engine
 			{
 				Heartbeat[category] = totals = new Dictionary<string, double>();
 			}
-			double sum;
-			totals.TryGetValue(key, out sum);
-			totals[key] = sum + amount;
+			Util.AddToTotal(totals, key, amount);
 		}
 
 		public void SessionStart()

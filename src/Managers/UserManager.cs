@@ -28,20 +28,13 @@ namespace Engine
 		public event Action OnFBInitialized;
 
 		private readonly List<IPersistence> persistences;
-		private readonly Dictionary<string, int> experimentDefaults = new Dictionary<string, int>();
+		private readonly Dictionary<string, int> experimentDefaults;
 		private readonly Dictionary<string, int> experimentOverrides = new Dictionary<string, int>();
 
 		private UserManager()
 		{
-			persistences = new List<IPersistence>(PlatformConstants.Persistence ?? new IPersistence[0]);
-			TextAsset asset = Resources.Load<TextAsset>("Experiments");
-			if (asset != null)
-			{
-				foreach (JsonProperty p in JsonDocument.Parse(asset.text).RootElement.EnumerateObject())
-				{
-					experimentDefaults[p.Name] = p.Value.GetInt32();
-				}
-			}
+			persistences = new List<IPersistence>(PlatformConstants.Persistence);
+			experimentDefaults = JsonSerializer.Deserialize<Dictionary<string, int>>(Resources.Load<TextAsset>("Experiments").text);
 		}
 
 		/// <summary>The first user that a persistence of PlatformConstants has saved, or null.</summary>
@@ -143,22 +136,16 @@ namespace Engine
 			StatsManager.Instance.LogEvent("FBPersistenceSynced", new Dictionary<string, object>());
 		}
 
-		private bool HasFlag(string name)
-		{
-			return User.Resources.ContainsKey(name) && User.GetResource(name).Count > 0;
-		}
-
 		/// <summary>Grants the Facebook login reward once to a signed-in user; returns the amount.</summary>
 		public double GrantLoginReward()
 		{
-			if (!FB.IsLoggedIn || HasFlag("FBLoginRewardGranted"))
+			if (!FB.IsLoggedIn || User.HasFlag("FBLoginRewardGranted"))
 			{
 				return 0;
 			}
 			double amount = User.LastBundleConfig.GetGift("FBLoginReward").Count;
 			User.SetFlag("FBLoginRewardGranted");
-			User.Credits += amount;
-			User.Stats.TrackInflow("fbLoginReward", amount);
+			User.GrantCredits(amount, "fbLoginReward");
 			Save(true);
 			return amount;
 		}
@@ -177,12 +164,11 @@ namespace Engine
 			FacebookManager.Instance.CheckPageLike(PlatformConstants.FACEBOOK_LIKE_URL, liked =>
 			{
 				double amount = 0;
-				if (liked && User.GetResource("LikeRewardGranted").Count < 1)
+				if (liked && !User.HasFlag("LikeRewardGranted"))
 				{
 					amount = User.LastBundleConfig.GetGift("LikeReward").Count;
-					User.GetResource("LikeRewardGranted").Count = 1;
-					User.Credits += amount;
-					User.Stats.TrackInflow("likeReward", amount);
+					User.SetFlag("LikeRewardGranted");
+					User.GrantCredits(amount, "likeReward");
 					Save(true);
 				}
 				callback(liked, amount);
@@ -197,9 +183,8 @@ namespace Engine
 		{
 			string gift = GetExperiment("FBInvite") == (int)FBPromptGrouping.App_Request ? "InstallBounty" : "InviteBounty";
 			double amount = count * User.LastBundleConfig.GetGift(gift).Count;
-			User.Credits += amount;
+			User.GrantCredits(amount, "inviteBounty");
 			User.GetResource("InviteBountyTotal").Count += amount;
-			User.Stats.TrackInflow("inviteBounty", amount);
 			Save(true);
 			return amount;
 		}
@@ -208,7 +193,7 @@ namespace Engine
 		public List<FBFriend> GetValidInviteFriends()
 		{
 			List<FBFriend> result = new List<FBFriend>();
-			FacebookManager.Instance.GetNonAppFriends(list => result.AddRange(list.Cast<FBFriend>().Where(f => !HasFlag("Invited_" + f.Id))));
+			FacebookManager.Instance.GetNonAppFriends(list => result.AddRange(list.Cast<FBFriend>().Where(f => !User.HasFlag("Invited_" + f.Id))));
 			return result;
 		}
 
@@ -219,7 +204,7 @@ namespace Engine
 			{
 				return null;
 			}
-			return CrossPromos.FirstOrDefault(p => p.Placement == placement && !HasFlag("XPromoClick_" + p.ID));
+			return CrossPromos.FirstOrDefault(p => p.Placement == placement && !User.HasFlag("XPromoClick_" + p.ID));
 		}
 
 		public void RegisterCrossPromoClick(CrossPromotion promo)

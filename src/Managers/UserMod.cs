@@ -25,7 +25,7 @@ namespace Engine
 
 		public UserMod(Stream stream)
 		{
-			UserMod mod = JsonSerializer.Deserialize<UserMod>(new StreamReader(stream).ReadToEnd(), new JsonSerializerOptions { IncludeFields = true });
+			UserMod mod = JsonSerializer.Deserialize<UserMod>(stream, Util.JsonOptions);
 			Version = mod.Version;
 			Message = mod.Message;
 			Grant = mod.Grant ?? new List<Resource>();
@@ -42,7 +42,7 @@ namespace Engine
 			}
 			foreach (Resource grant in Grant)
 			{
-				user.UpdateResource(new Resource { Name = grant.Name, Count = grant.Count });
+				user.UpdateResource(grant);
 			}
 			foreach (Resource set in Set)
 			{

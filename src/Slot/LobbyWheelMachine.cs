@@ -42,22 +42,7 @@ namespace Engine.Machine
 			{
 				return null;
 			}
-			int total = 0;
-			foreach (WheelReward reward in this.Rewards)
-			{
-				total += reward.Weight;
-			}
-			int roll = UnityEngine.Random.Range(0, total);
-			WheelReward picked = this.Rewards[this.Rewards.Count - 1];
-			foreach (WheelReward reward in this.Rewards)
-			{
-				if (roll < reward.Weight)
-				{
-					picked = reward;
-					break;
-				}
-				roll -= reward.Weight;
-			}
+			WheelReward picked = this.Rewards[WeightedRandom.Index(this.Rewards, reward => reward.Weight)];
 			LobbyWheelResult result = new LobbyWheelResult { WheelReward = picked, CreditGain = GetPayoutMap()[picked.RewardType] };
 			this.User.Credits += result.CreditGain;
 			return result;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
-using UnityEngine;
 
 namespace Engine
 {
@@ -50,19 +49,11 @@ namespace Engine
 		public double Spin(double bet)
 		{
 			this.SlicePayouts = new List<double>();
-			int total = 0;
 			foreach (MegaWheelPayout payout in this.Config.Payouts)
 			{
 				this.SlicePayouts.Add(payout.Multiplier * bet);
-				total += payout.Weight;
 			}
-			int roll = Random.Range(0, total);
-			this.StopIndex = 0;
-			while (roll >= this.Config.Payouts[this.StopIndex].Weight)
-			{
-				roll -= this.Config.Payouts[this.StopIndex].Weight;
-				this.StopIndex++;
-			}
+			this.StopIndex = WeightedRandom.Index(this.Config.Payouts, payout => payout.Weight);
 			return this.SlicePayouts[this.StopIndex];
 		}
 	}

@@ -1,12 +1,11 @@
 using UnityEngine;
 
 /// <summary>
-/// The store's message panel (a part of VIPPurchaseDialog): waiting, success or error text. It hides
-/// at start unless already shown; its close button hides it (the store may hook it to close too).
+/// A panel of the store (VIPPurchaseDialog): it hides at start unless already shown; its close button
+/// hides it (the store may hook it to close too).
 /// </summary>
-public class PurchaseMessageDialog : MonoBehaviour
+public abstract class StorePanel : MonoBehaviour
 {
-	public tk2dTextMesh MessageText;
 	public tk2dUIItem CloseButton;
 
 	private bool Used;
@@ -19,6 +18,19 @@ public class PurchaseMessageDialog : MonoBehaviour
 			gameObject.SetActive(false);
 		}
 	}
+
+	protected void MarkUsed()
+	{
+		Used = true;
+	}
+}
+
+/// <summary>
+/// The store's message panel: waiting, success or error text.
+/// </summary>
+public class PurchaseMessageDialog : StorePanel
+{
+	public tk2dTextMesh MessageText;
 
 	public void ShowWaiting()
 	{
@@ -37,7 +49,7 @@ public class PurchaseMessageDialog : MonoBehaviour
 
 	private void Show(string message, bool closable)
 	{
-		Used = true;
+		MarkUsed();
 		gameObject.SetActive(true);
 		MessageText.text = message;
 		MessageText.Commit();
@@ -47,28 +59,15 @@ public class PurchaseMessageDialog : MonoBehaviour
 
 /// <summary>
 /// The store's celebration panel after a purchase: the credits and VIP points the package gave.
-/// It hides at start unless already shown; its close button hides it.
 /// </summary>
-public class PurchaseCelebrationDialog : MonoBehaviour
+public class PurchaseCelebrationDialog : StorePanel
 {
 	public tk2dTextMesh CreditsText;
 	public tk2dTextMesh VIPPointsText;
-	public tk2dUIItem CloseButton;
-
-	private bool Used;
-
-	private void Start()
-	{
-		CloseButton.OnClick += () => gameObject.SetActive(false);
-		if (!Used)
-		{
-			gameObject.SetActive(false);
-		}
-	}
 
 	public void SetData(CreditPackage package)
 	{
-		Used = true;
+		MarkUsed();
 		CreditsText.text = string.Format("{0:n0}", package.Quantity);
 		VIPPackage vipPackage = package as VIPPackage;
 		VIPPointsText.gameObject.SetActive(vipPackage != null);

@@ -138,11 +138,6 @@ public class DialogManager
 	private void OnDialogClosed(DialogView dialog)
 	{
 		dialog.Closed -= OnDialogClosed;
-		if (dialog != Current)
-		{
-			return;
-		}
-
 		Current = null;
 		while (Pending.Count > 0)
 		{

@@ -18,6 +18,11 @@ namespace Holoville.HOTween
 	{
 		static readonly List<ABSTweenComponent> Running = new List<ABSTweenComponent>();
 
+		static HOTween()
+		{
+			EngineLoop.OnFrame += Step;
+		}
+
 		public static Tweener To(object target, float duration, TweenParms parms)
 		{
 			var tweener = new Tweener(target, duration, parms);
@@ -43,8 +48,6 @@ namespace Holoville.HOTween
 
 		internal static void Add(ABSTweenComponent c)
 		{
-			EngineLoop.OnFrame -= Step;
-			EngineLoop.OnFrame += Step;
 			if (!Running.Contains(c))
 			{
 				Running.Add(c);
@@ -234,8 +237,7 @@ namespace Holoville.HOTween
 
 		internal override void GoTo(float time)
 		{
-			var unityObject = target as UnityEngine.Object;
-			if (target is UnityEngine.Object && unityObject == null)
+			if (target is UnityEngine.Object unityObject && unityObject == null)
 			{
 				killed = true;
 				return;

@@ -15,14 +15,19 @@ namespace Parse
 		/// <summary>The saved JSON of this Facebook user, or null when none was saved.</summary>
 		public static string Load(string fbId)
 		{
-			string file = Path.Combine(Folder, fbId + ".json");
+			string file = FileOf(fbId);
 			return File.Exists(file) ? File.ReadAllText(file) : null;
 		}
 
 		public static void Save(string fbId, string json)
 		{
 			Directory.CreateDirectory(Folder);
-			File.WriteAllText(Path.Combine(Folder, fbId + ".json"), json);
+			File.WriteAllText(FileOf(fbId), json);
+		}
+
+		static string FileOf(string fbId)
+		{
+			return Path.Combine(Folder, fbId + ".json");
 		}
 	}
 }

@@ -3,14 +3,13 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>Common sprite state; bounds are Size times scale, centred on the transform position.</summary>
+/// <summary>Common sprite state; bounds are one unit times scale, centred on the transform position.</summary>
 [RequireComponent(typeof(Renderer)), RequireComponent(typeof(MeshFilter))]
 public abstract class tk2dBaseSprite : MonoBehaviour
 {
 	public Color color = Color.white;
 	public Vector3 scale = Vector3.one;
 	public int SortingOrder;
-	public Vector2 Size = new Vector2(1f, 1f);
 
 	public tk2dSpriteCollectionData Collection { get; private set; }
 
@@ -41,7 +40,7 @@ public abstract class tk2dBaseSprite : MonoBehaviour
 
 	public Bounds GetBounds()
 	{
-		return new Bounds(transform.position, new Vector3(Size.x * scale.x, Size.y * scale.y, 0f));
+		return new Bounds(transform.position, new Vector3(scale.x, scale.y, 0f));
 	}
 }
 

@@ -26,11 +26,11 @@ public class tk2dTextMesh : MonoBehaviour
 	}
 
 	/// <summary>Local bounds of the mesh as last committed.</summary>
-	internal Bounds MeshBounds { get; private set; }
+	Bounds meshBounds;
 
 	public void Commit()
 	{
-		MeshBounds = GetEstimatedMeshBoundsForString(currentText);
+		meshBounds = GetEstimatedMeshBoundsForString(currentText);
 		needsCommit = false;
 	}
 
@@ -45,7 +45,7 @@ public class tk2dTextMesh : MonoBehaviour
 
 	void Awake()
 	{
-		GetComponent<Renderer>().BoundsSource = () => new Bounds(transform.position + MeshBounds.center, MeshBounds.size);
+		GetComponent<Renderer>().BoundsSource = () => new Bounds(transform.position + meshBounds.center, meshBounds.size);
 	}
 
 	void LateUpdate()

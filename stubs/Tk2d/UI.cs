@@ -11,7 +11,6 @@ public class tk2dUIItem : MonoBehaviour
 	public string SendMessageOnClickMethodName;
 
 	public event Action OnClick;
-	public event Action<tk2dUIItem> OnClickUIItem;
 
 	/// <summary>Stand-in call: a click; ignored while the item is inactive, disabled or its collider is off.</summary>
 	public void Click()
@@ -22,7 +21,6 @@ public class tk2dUIItem : MonoBehaviour
 			return;
 		}
 		OnClick?.Invoke();
-		OnClickUIItem?.Invoke(this);
 		tk2dUIMessage.Send(sendMessageTarget, SendMessageOnClickMethodName, this);
 	}
 }
@@ -56,8 +54,6 @@ public class tk2dUITextInput : MonoBehaviour
 	public GameObject sendMessageTarget;
 	public string SendMessageOnTextChangeMethodName;
 
-	public event Action<tk2dUITextInput> OnTextChange;
-
 	public string Text { get; set; } = string.Empty;
 
 	/// <summary>Stand-in call: the user types the whole new text.</summary>
@@ -68,7 +64,6 @@ public class tk2dUITextInput : MonoBehaviour
 			return;
 		}
 		Text = newText ?? string.Empty;
-		OnTextChange?.Invoke(this);
 		tk2dUIMessage.Send(sendMessageTarget, SendMessageOnTextChangeMethodName, this);
 	}
 }
@@ -122,23 +117,21 @@ public class tk2dUIScrollableArea : MonoBehaviour
 		Value = percent;
 	}
 
-	/// <summary>Extent along the scroll axis of the content's sprites and committed text meshes, from the container origin.</summary>
+	/// <summary>Extent along the scroll axis of the content's sprites and committed text meshes (the renderers
+	/// whose bounds they supply), from the container origin.</summary>
 	public float MeasureContentLength()
 	{
 		float origin = Along(contentContainer.transform.position);
 		float min = origin;
 		float max = origin;
-		foreach (tk2dBaseSprite sprite in contentContainer.GetComponentsInChildren<tk2dBaseSprite>())
+		foreach (Renderer r in contentContainer.GetComponentsInChildren<Renderer>())
 		{
-			Bounds b = sprite.GetBounds();
-			min = Mathf.Min(min, Along(b.min));
-			max = Mathf.Max(max, Along(b.max));
-		}
-		foreach (tk2dTextMesh mesh in contentContainer.GetComponentsInChildren<tk2dTextMesh>())
-		{
-			Vector3 at = mesh.transform.position;
-			min = Mathf.Min(min, Along(at + mesh.MeshBounds.min));
-			max = Mathf.Max(max, Along(at + mesh.MeshBounds.max));
+			if (r.BoundsSource != null)
+			{
+				Bounds b = r.bounds;
+				min = Mathf.Min(min, Along(b.min));
+				max = Mathf.Max(max, Along(b.max));
+			}
 		}
 		return max - min;
 	}

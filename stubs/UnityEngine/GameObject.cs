@@ -206,12 +206,6 @@ namespace UnityEngine
 
 		public Vector3 lossyScale { get { return parent == null ? localScale : Vector3.Scale(parent.lossyScale, localScale); } }
 
-		public Vector3 eulerAngles
-		{
-			get { return rotation.eulerAngles; }
-			set { rotation = Quaternion.Euler(value); }
-		}
-
 		public Vector3 localEulerAngles
 		{
 			get { return localRotation.eulerAngles; }
@@ -344,14 +338,19 @@ namespace UnityEngine
 			c.gameObject = go;
 			go.Components.Add(c);
 			AddPlaceholders(c, depth);
-			Behaviour b = c as Behaviour;
-			if (b != null && go.activeInHierarchy)
+			if (c is Behaviour b)
 			{
-				b.Awoken = true;
-				Call(b, "Awake");
-				Enable(b);
+				Wake(b);
 			}
 			return c;
+		}
+
+		/// A blank child of parent named name; returns it, its Transform or a new component of type on it.
+		internal static object Child(GameObject parent, string name, Type type, int depth)
+		{
+			GameObject child = new GameObject(name, parent.IsPrefab);
+			child.transform.AttachTo(parent.transform);
+			return type == typeof(GameObject) ? child : type == typeof(Transform) ? child.transform : (object)Add(child, type, depth);
 		}
 
 		/// Gives each null serialized GameObject/Transform/component field a blank child named after the field.
@@ -370,9 +369,7 @@ namespace UnityEngine
 				{
 					continue;
 				}
-				GameObject child = new GameObject(f.Name, c.gameObject.IsPrefab);
-				child.transform.AttachTo(c.transform);
-				f.SetValue(c, t == typeof(GameObject) ? child : t == typeof(Transform) ? child.transform : (object)Add(child, t, depth + 1));
+				f.SetValue(c, Child(c.gameObject, f.Name, t, depth + 1));
 			}
 		}
 
@@ -432,14 +429,20 @@ namespace UnityEngine
 			{
 				foreach (Behaviour b in go.Components.OfType<Behaviour>().ToArray())
 				{
-					if (!b.Awoken && go.activeInHierarchy)
-					{
-						b.Awoken = true;
-						Call(b, "Awake");
-					}
-					Enable(b);
+					Wake(b);
 				}
 			}
+		}
+
+		/// Awake (first time) and OnEnable, while the behaviour's object is active.
+		static void Wake(Behaviour b)
+		{
+			if (!b.Awoken && b.gameObject.activeInHierarchy)
+			{
+				b.Awoken = true;
+				Call(b, "Awake");
+			}
+			Enable(b);
 		}
 
 		/// OnDisable for each enabled behaviour of the tree; their coroutines stop.

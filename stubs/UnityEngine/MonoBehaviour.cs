@@ -45,12 +45,12 @@ namespace UnityEngine
 
 		public void StopCoroutine(string methodName)
 		{
-			Coroutine.Running.Where(c => c.Owner == this && c.Name == methodName).ToList().ForEach(c => c.Done = true);
+			Stop(c => c.Name == methodName);
 		}
 
 		public void StopCoroutine(IEnumerator routine)
 		{
-			Coroutine.Running.Where(c => c.Owner == this && c.Routine == routine).ToList().ForEach(c => c.Done = true);
+			Stop(c => c.Routine == routine);
 		}
 
 		public void StopCoroutine(Coroutine routine)
@@ -60,27 +60,26 @@ namespace UnityEngine
 
 		public void StopAllCoroutines()
 		{
-			Coroutine.Running.Where(c => c.Owner == this).ToList().ForEach(c => c.Done = true);
+			Stop(c => true);
+		}
+
+		void Stop(Func<Coroutine, bool> which)
+		{
+			foreach (Coroutine c in Coroutine.Running.Where(c => c.Owner == this && which(c)))
+			{
+				c.Done = true;
+			}
 		}
 
 		public void Invoke(string methodName, float time)
 		{
-			Invokes.Add(new Invocation { Owner = this, Method = methodName, Due = Time.time + time, Rate = -1 });
+			InvokeRepeating(methodName, time, 0);
 		}
 
+		/// Calls the method after time seconds, then every repeatRate seconds when that is above 0.
 		public void InvokeRepeating(string methodName, float time, float repeatRate)
 		{
 			Invokes.Add(new Invocation { Owner = this, Method = methodName, Due = Time.time + time, Rate = repeatRate });
-		}
-
-		public void CancelInvoke()
-		{
-			Invokes.RemoveAll(i => i.Owner == this);
-		}
-
-		public void CancelInvoke(string methodName)
-		{
-			Invokes.RemoveAll(i => i.Owner == this && i.Method == methodName);
 		}
 
 		/// Calls the invokes that are due (repeating ones are rescheduled).
@@ -92,7 +91,7 @@ namespace UnityEngine
 				{
 					Invokes.Remove(i);
 				}
-				else if (Time.time >= i.Due - 1e-4f && Invokes.Contains(i))
+				else if (Time.time >= i.Due - 1e-4f)
 				{
 					if (i.Rate > 0)
 					{

@@ -63,21 +63,25 @@ namespace UnityEngine
 				case ".json":
 					using (JsonDocument doc = JsonDocument.Parse(bytes, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true }))
 					{
-						if (doc.RootElement.ValueKind == JsonValueKind.Object && doc.RootElement.TryGetProperty("components", out _))
+						if (IsView(doc.RootElement))
 						{
 							return BuildView(name, doc.RootElement);
 						}
 					}
-					return new TextAsset(name, bytes);
-				default:
-					return new TextAsset(name, bytes);
+					break;
 			}
+			return new TextAsset(name, bytes);
+		}
+
+		static bool IsView(JsonElement value)
+		{
+			return value.ValueKind == JsonValueKind.Object && value.TryGetProperty("components", out _);
 		}
 
 		/// A JSON asset of a bundle: a view becomes a template GameObject, anything else a TextAsset.
 		internal static Object FromJson(string name, JsonElement value)
 		{
-			if (value.ValueKind == JsonValueKind.Object && value.TryGetProperty("components", out _))
+			if (IsView(value))
 			{
 				return BuildView(name, value);
 			}
@@ -181,9 +185,7 @@ namespace UnityEngine
 		{
 			if (type == typeof(GameObject) || (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract))
 			{
-				GameObject child = new GameObject(name, root.IsPrefab);
-				child.transform.AttachTo(root.transform);
-				return type == typeof(GameObject) ? child : type == typeof(Transform) ? child.transform : (object)child.AddComponent(type);
+				return Lifecycle.Child(root, name, type, 0);
 			}
 			return type.IsValueType || type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : null;
 		}
@@ -208,10 +210,8 @@ namespace UnityEngine
 			if (sender == null)
 			{
 				int cut = from.LastIndexOf('/');
-				GameObject child = new GameObject(from.Substring(cut + 1), root.IsPrefab);
-				child.transform.AttachTo(cut < 0 ? root.transform : root.transform.Find(from.Substring(0, cut)));
-				child.AddComponent(FindType("tk2dUIItem"));
-				sender = child.transform;
+				GameObject parent = cut < 0 ? root : root.transform.Find(from.Substring(0, cut)).gameObject;
+				sender = ((Component)Lifecycle.Child(parent, from.Substring(cut + 1), FindType("tk2dUIItem"), 0)).transform;
 			}
 			foreach (Component c in sender.gameObject.Components)
 			{
