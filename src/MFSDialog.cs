@@ -205,14 +205,13 @@ public class MFSDialog : DialogView
 
         // Friends already sent to are skipped and the rest are capped at 50, in the order given.
         PopulatedFriends = tabUsers.Where(u => !SentRequests.Contains(u.Id)).Take(50).ToList();
+        if (NoFriendsDisplay != null)
+        {
+            // Shown exactly while the list is empty.
+            NoFriendsDisplay.SetActive(PopulatedFriends.Count == 0);
+        }
         if (PopulatedFriends.Count == 0) 
         {
-            if (NoFriendsDisplay != null)
-            {
-                // Nothing here hides this object again, so it stays shown after a later non-empty
-                // populate.
-                NoFriendsDisplay.SetActive(true);
-            }
             return;
         }
         

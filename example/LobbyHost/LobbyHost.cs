@@ -41,7 +41,8 @@ public static class LobbyHost
 	}
 
 	/// <summary>
-	/// The lobby scene: camera, UI root, ad manager, and the lobby object with its widgets.
+	/// The lobby scene: camera, UI root, ad manager, and the lobby object with its widgets; the lobby's
+	/// screen in its UIContainer, the wheel's container beside it.
 	/// </summary>
 	public static GameObject BuildLobby()
 	{
@@ -70,22 +71,26 @@ public static class LobbyHost
 		logic.Carousel.PrefabMapping = new[] { "CrossPromo", "Sale", "WatchToEarn" }
 			.Select((card, i) => new LobbyCarousel.CarouselPrefabMap { CarouselType = (CarouselType)i, Prefab = Resources.Load<GameObject>("DialogPrefabs/Carousel" + card + "Card") })
 			.ToArray();
-		logic.Carousel.PrefabMapping[2].Prefab.GetComponent<WatchToEarnLobbyLogic>().WatchToEarnButton.gameObject.SetActive(false);
 
 		tk2dUIItem highRollerButton = lobby.AddComponent<HighRollerLobbyLogic>().HighRollerButton;
 		Dress(highRollerButton);
 		highRollerButton.GetComponentInChildren<tk2dSlicedSprite>(true).SetSprite("ui_button_chrome_gray");
-		lobby.AddComponent<FacebookLobbyLogic>().FlyupTextPrefab = logic.FlyupTextPrefab;
+		FacebookLobbyLogic facebook = lobby.AddComponent<FacebookLobbyLogic>();
+		facebook.FlyupTextPrefab = logic.FlyupTextPrefab;
+		facebook.GiftBadge.transform.SetParent(facebook.GiftButton.transform);
 		DailyBonusLobbyLogic daily = lobby.AddComponent<DailyBonusLobbyLogic>();
 		daily.FlyupTextPrefab = logic.FlyupTextPrefab;
 		Dress(daily.CollectButton);
 		Dress(daily.WatchButton);
 		PurchaseLobbyLogic purchase = lobby.AddComponent<PurchaseLobbyLogic>();
-		foreach (tk2dUIItem button in new[] { purchase.PurchaseButton, purchase.PurchaseButtonLong })
-		{
-			new GameObject("Sprite").AddComponent<tk2dSprite>().transform.SetParent(button.transform);
-		}
+		purchase.PurchaseButton.gameObject.AddComponent<tk2dSprite>();
+		purchase.PurchaseButtonLong.gameObject.AddComponent<tk2dSprite>();
 		lobby.AddComponent<VIPLobbyLogic>();
+		// The lobby's screen sits in UIContainer, which the lobby hides while the bonus wheel is up.
+		foreach (Transform part in lobby.transform.Cast<Transform>().Where(t => t != logic.UIContainer.transform && t != logic.WheelContainer))
+		{
+			part.SetParent(logic.UIContainer.transform);
+		}
 		lobby.SetActive(true);
 		return lobby;
 	}

@@ -1,27 +1,16 @@
 using UnityEngine;
 
 /// <summary>
-/// A panel of the store (VIPPurchaseDialog): it hides at start unless already shown; its close button
-/// hides it (the store may hook it to close too).
+/// A panel of the store (VIPPurchaseDialog), hidden in the view until shown; its close button hides it
+/// (the store may hook it to close too).
 /// </summary>
 public abstract class StorePanel : MonoBehaviour
 {
 	public tk2dUIItem CloseButton;
 
-	private bool Used;
-
 	private void Start()
 	{
 		CloseButton.OnClick += () => gameObject.SetActive(false);
-		if (!Used)
-		{
-			gameObject.SetActive(false);
-		}
-	}
-
-	protected void MarkUsed()
-	{
-		Used = true;
 	}
 }
 
@@ -49,7 +38,6 @@ public class PurchaseMessageDialog : StorePanel
 
 	private void Show(string message, bool closable)
 	{
-		MarkUsed();
 		gameObject.SetActive(true);
 		MessageText.text = message;
 		MessageText.Commit();
@@ -67,7 +55,6 @@ public class PurchaseCelebrationDialog : StorePanel
 
 	public void SetData(CreditPackage package)
 	{
-		MarkUsed();
 		CreditsText.text = string.Format("{0:n0}", package.Quantity);
 		VIPPackage vipPackage = package as VIPPackage;
 		VIPPointsText.gameObject.SetActive(vipPackage != null);

@@ -101,17 +101,13 @@ namespace UnityEngine
 			}
 		}
 
-		/// This object and its descendants (only active ones unless includeInactive).
+		/// This object, active or not, and its descendants (only active ones unless includeInactive), as the engine searches.
 		internal IEnumerable<GameObject> Tree(bool includeInactive = true)
 		{
-			if (!includeInactive && !ActiveChain)
-			{
-				yield break;
-			}
 			yield return this;
 			foreach (Transform child in transform.Children.ToArray())
 			{
-				foreach (GameObject g in child.gameObject.Tree(includeInactive))
+				foreach (GameObject g in includeInactive || child.gameObject.ActiveChain ? child.gameObject.Tree(includeInactive) : Enumerable.Empty<GameObject>())
 				{
 					yield return g;
 				}

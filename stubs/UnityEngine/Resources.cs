@@ -89,7 +89,8 @@ namespace UnityEngine
 			return new TextAsset(name, Encoding.UTF8.GetBytes(text));
 		}
 
-		/// Builds an inactive template (kept out of the scene) from a view: components, list lengths, values, messages.
+		/// Builds an inactive template (kept out of the scene) from a view: components, list lengths (a count, or
+		/// { "count", "view" } for elements built from another view), values, parts, messages.
 		internal static GameObject BuildView(string name, JsonElement view)
 		{
 			GameObject root = new GameObject(name, true);
@@ -106,11 +107,12 @@ namespace UnityEngine
 					Component owner;
 					FieldInfo f = FindField(components, list.Name, out owner);
 					Type element = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.GetGenericArguments()[0];
-					int n = list.Value.GetInt32();
+					bool fromView = list.Value.ValueKind == JsonValueKind.Object;
+					int n = fromView ? list.Value.GetProperty("count").GetInt32() : list.Value.GetInt32();
 					Array items = Array.CreateInstance(element, n);
 					for (int i = 0; i < n; i++)
 					{
-						items.SetValue(Element(element, list.Name + i, root), i);
+						items.SetValue(fromView ? ElementFromView(element, list.Name + i, root, list.Value.GetProperty("view").GetString()) : Element(element, list.Name + i, root), i);
 					}
 					f.SetValue(owner, f.FieldType.IsArray ? items : Activator.CreateInstance(f.FieldType, items));
 				}
@@ -122,6 +124,13 @@ namespace UnityEngine
 					Component owner;
 					FieldInfo f = FindField(components, value.Name, out owner);
 					f.SetValue(owner, Convert(value.Value, f.FieldType));
+				}
+			}
+			if (view.TryGetProperty("parts", out part))
+			{
+				foreach (JsonProperty p in part.EnumerateObject())
+				{
+					Place(root, p.Name, p.Value);
 				}
 			}
 			if (view.TryGetProperty("messages", out part))
@@ -190,6 +199,53 @@ namespace UnityEngine
 			return type.IsValueType || type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : null;
 		}
 
+		static object ElementFromView(Type type, string name, GameObject root, string path)
+		{
+			GameObject part = Load<GameObject>(path);
+			part.name = name;
+			part.transform.AttachTo(root.transform);
+			return type == typeof(GameObject) ? part : part.GetComponent(type);
+		}
+
+		/// The part at path (a blank child when missing): the parts it holds (paths from the root) move into it,
+		/// it gets its components, and "active": false makes it start inactive.
+		static void Place(GameObject root, string path, JsonElement spec)
+		{
+			Transform target = Part(root, path, typeof(Transform));
+			JsonElement value;
+			if (spec.TryGetProperty("holds", out value))
+			{
+				foreach (JsonElement held in value.EnumerateArray())
+				{
+					root.transform.Find(held.GetString()).AttachTo(target);
+				}
+			}
+			if (spec.TryGetProperty("components", out value))
+			{
+				foreach (JsonElement c in value.EnumerateArray())
+				{
+					target.gameObject.AddComponent(FindType(c.GetString()));
+				}
+			}
+			if (spec.TryGetProperty("active", out value))
+			{
+				target.gameObject.SetActive(value.GetBoolean());
+			}
+		}
+
+		/// The child at path, made with a component of type when missing.
+		static Transform Part(GameObject root, string path, Type type)
+		{
+			Transform found = root.transform.Find(path);
+			if (found != null)
+			{
+				return found;
+			}
+			int cut = path.LastIndexOf('/');
+			GameObject parent = cut < 0 ? root : root.transform.Find(path.Substring(0, cut)).gameObject;
+			return ((Component)Lifecycle.Child(parent, path.Substring(cut + 1), type, 0)).transform;
+		}
+
 		static object Convert(JsonElement value, Type type)
 		{
 			switch (value.ValueKind)
@@ -206,13 +262,7 @@ namespace UnityEngine
 		/// The child at path from (made with a tk2dUIItem when missing) sends its tk2d message (SendMessageOn...MethodName) to target.
 		static void Wire(GameObject root, string from, GameObject target, string method)
 		{
-			Transform sender = root.transform.Find(from);
-			if (sender == null)
-			{
-				int cut = from.LastIndexOf('/');
-				GameObject parent = cut < 0 ? root : root.transform.Find(from.Substring(0, cut)).gameObject;
-				sender = ((Component)Lifecycle.Child(parent, from.Substring(cut + 1), FindType("tk2dUIItem"), 0)).transform;
-			}
+			Transform sender = Part(root, from, FindType("tk2dUIItem"));
 			foreach (Component c in sender.gameObject.Components)
 			{
 				FieldInfo targetField = c.GetType().GetField("sendMessageTarget", Any);

@@ -163,6 +163,8 @@ public class DailyBonusTests
 		LobbyWheel wheel = lobby.WheelContainer.GetComponentInChildren<LobbyWheel>();
 		Assert.True(wheel.gameObject.activeInHierarchy);
 		Assert.False(lobby.UIContainer.activeSelf);
+		Assert.Equal(new[] { wheel.CreditView }, UnityEngine.Object.FindObjectsOfType<CreditView>());
+		Assert.Empty(UnityEngine.Object.FindObjectsOfType<LobbyCard>());
 		Assert.Equal(GameConfig.Instance.WheelRewardPayouts.Count, wheel.Wheel.GetComponentsInChildren<tk2dTextMesh>().Length);
 		wheel.BackToLobbyButton.Click();
 		Assert.False(wheel.gameObject.activeSelf);

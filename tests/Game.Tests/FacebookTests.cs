@@ -64,13 +64,6 @@ public class FacebookTests
 		return Rows(mfs).Select(r => r.Name.text).ToArray();
 	}
 
-	private static tk2dSlicedSprite Dress(tk2dUIItem button)
-	{
-		tk2dSlicedSprite sprite = new GameObject("Sprite").AddComponent<tk2dSlicedSprite>();
-		sprite.transform.SetParent(button.transform);
-		return sprite;
-	}
-
 	private static void AssertNoErrors()
 	{
 		Assert.DoesNotContain(Debug.Messages, m => m.StartsWith("[Error] ") && !m.Contains("SEARCH_KEY"));
@@ -167,9 +160,11 @@ public class FacebookTests
 
 		TestWorld.Reset();
 		UserManager.Instance.SetExperimentOverride("FacebookLogin", 0);
+		FB.LogInWithReadPermissions("user_friends,email", r => { });
 		TestWorld.StartLobby();
 		Assert.False(Lobby.GiftButton.gameObject.activeSelf);
 		Assert.False(Lobby.FacebookButton.gameObject.activeSelf);
+		Assert.True(Lobby.GiftBadge.gameObject.activeSelf && !Lobby.GiftBadge.gameObject.activeInHierarchy);
 	}
 
 	[Fact]
@@ -209,10 +204,11 @@ public class FacebookTests
 		FacebookManager.Instance.DeleteRequest("900002_10150001");
 		FBGiftDialog dialog = Open<FBGiftDialog>();
 		MFSDialog mfs = dialog.Mfs;
-		tk2dSlicedSprite sendLook = Dress(mfs.SendAllButton);
+		tk2dSlicedSprite sendLook = mfs.SendAllButton.GetComponentInChildren<tk2dSlicedSprite>();
 
 		Assert.True(mfs.gameObject.activeSelf && mfs.PlayingToggle.IsOn && !dialog.Inbox.gameObject.activeSelf);
 		Assert.Equal(new[] { "Alice Carter", "Ben Dawson", "Cleo Evans" }, Names(mfs));
+		Assert.False(mfs.NoFriendsDisplay.activeSelf);
 		Assert.All(Rows(mfs), r => Assert.NotNull(r.Image.GetComponent<Renderer>().material.mainTexture));
 		Assert.False(mfs.SendAllButton.GetComponent<Collider>().enabled);
 		Step(() => mfs.SelectAllToggle.Click());
@@ -287,6 +283,7 @@ public class FacebookTests
 		Assert.Empty(Rows(mfs));
 		Assert.True(mfs.NoFriendsDisplay.activeSelf);
 		Step(() => LobbyHost.Click("ClearButton"));
+		Assert.False(mfs.NoFriendsDisplay.activeSelf);
 		Assert.True(mfs.PlayingToggle.IsOn);
 		Assert.Equal(3, Rows(mfs).Length);
 	}
@@ -296,10 +293,6 @@ public class FacebookTests
 		TestWorld.StartLobby();
 		CloseDialogs();
 		FBViralDialog dialog = UI.DialogManager.CreateDialog<FBViralDialog>("FBViralDialog");
-		foreach (tk2dUIItem button in new[] { dialog.LogInButton, dialog.LikeButton, dialog.InviteButton })
-		{
-			Dress(button);
-		}
 		dialog.Init();
 		UI.DialogManager.Queue(dialog);
 		EngineLoop.RunFrames(2);

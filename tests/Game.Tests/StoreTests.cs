@@ -47,6 +47,7 @@ public class StoreTests
 		PurchaseLobbyLogic purchase = UnityEngine.Object.FindObjectOfType<PurchaseLobbyLogic>();
 		Assert.False(purchase.PurchaseButton.gameObject.activeSelf);
 		Assert.Equal("ui_top_button_buycredits_yellow_long", purchase.PurchaseButtonLong.GetComponentInChildren<tk2dSprite>().CurrentSpriteName);
+		Assert.Equal("ui_top_button_buycredits_yellow", purchase.PurchaseButton.GetComponent<tk2dSprite>().CurrentSpriteName);
 		TestWorld.User.AddVIPPoints(2500, "test");
 
 		VIPPurchaseDialog store = OpenStore(ui);
@@ -59,6 +60,8 @@ public class StoreTests
 		Assert.Equal("+1,999 VIP", row.VIPPointText.text);
 		Assert.Equal("26,000", row.CreditText.text);
 		Assert.Equal("31%", store.PackageRows[0].SaveText.text);
+		Assert.True(store.PackageRows[0].SaveText.gameObject.activeInHierarchy);
+		Assert.False(store.PackageRows[4].SaveText.gameObject.activeInHierarchy);
 		Assert.Equal("SILVER VIP", store.LevelNameText.text);
 		Assert.Equal("SilverCardBg", store.CardSprite.CurrentSpriteName);
 		Assert.Equal("Just 3,500 more points to Gold VIP", store.PointsRemainingText.text);
@@ -95,6 +98,7 @@ public class StoreTests
 		Assert.Equal(credits + 70000, saved.Credits);
 		Assert.Equal(4999, saved.GetVIPPoints());
 		Assert.True(store.CelebrationDialog.gameObject.activeSelf);
+		Assert.False(store.PackageRows[1].BuyButton.gameObject.activeInHierarchy);
 		Assert.Equal("70,000", store.CelebrationDialog.CreditsText.text);
 		Assert.Equal("+4,999 VIP", store.CelebrationDialog.VIPPointsText.text);
 		Assert.Equal("SILVER VIP", store.LevelNameText.text);
@@ -285,7 +289,9 @@ public class StoreTests
 		Assert.Equal("BronzeCardBg", store.CardSprite.CurrentSpriteName);
 		Assert.Equal("$99", store.PackageRows[0].ButtonDollarText.text);
 		Assert.False(store.PackageRows[0].SaleSprite.activeSelf);
+		Assert.False(store.SaleTimeLeftText.gameObject.activeInHierarchy || store.PackageRows[0].CrossedOffText.gameObject.activeInHierarchy);
 		Assert.False(widget.SaleButton.gameObject.activeSelf);
+		Assert.False(widget.SaleImage.gameObject.activeInHierarchy || widget.SaleTimer.gameObject.activeInHierarchy);
 		TestWorld.NoErrors();
 	}
 }
