@@ -230,6 +230,8 @@ public class LobbyOrthoLogic : LobbyBaseBehaviour
         if (Carousel != null)
         {
             Carousel.Populate(UserManager.Instance.User.LastBundleConfig.LobbyCarouselItems);
+            Carousel.OnCrossPromoClick = promo => TriggerCrossPromo(promo, null);
+            StartCoroutine(LoadCarouselPromoImage());
         }
         
         if (MenuButton != null)
@@ -755,6 +757,22 @@ public class LobbyOrthoLogic : LobbyBaseBehaviour
         if (clickable != null)
         {
             clickable.OnClick += delegate { TriggerCrossPromo(promo, null); };
+        }
+    }
+
+    private IEnumerator LoadCarouselPromoImage()
+    {
+        CrossPromotion promo;
+        if (TryGetCrossPromo(out promo) && !string.IsNullOrEmpty(promo.CarouselImageURL))
+        {
+            WWW imageDownload = new WWW(promo.CarouselImageURL);
+            yield return imageDownload;
+            if (string.IsNullOrEmpty(imageDownload.error))
+            {
+                Texture2D image = new Texture2D(2, 2, TextureFormat.ARGB32, false);
+                imageDownload.LoadImageIntoTexture(image);
+                Carousel.SetCrossPromoImage(promo, image);
+            }
         }
     }
 

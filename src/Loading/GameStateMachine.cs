@@ -1,3 +1,4 @@
+using System.Collections;
 using Facebook;
 using UnityEngine;
 
@@ -39,9 +40,28 @@ namespace Engine
 		}
 	}
 
-	/// <summary>The player is in the lobby scene.</summary>
+	/// <summary>
+	/// The player is in the lobby scene. When the lobby asks to be reloaded (a user mod with a message
+	/// has run), it is loaded again once its notice and any dialog before it are closed.
+	/// </summary>
 	public class LobbyGameState : GameState
 	{
+		public override void Enter()
+		{
+			LobbyBaseBehaviour lobby = Object.FindObjectOfType<LobbyBaseBehaviour>();
+			lobby.ReloadLobby += () => lobby.StartCoroutine(ReloadAfterDialogs());
+		}
+
+		private static IEnumerator ReloadAfterDialogs()
+		{
+			UILogic ui = Object.FindObjectOfType<UILogic>();
+			do
+			{
+				yield return null;
+			}
+			while (ui != null && ui.DialogManager.Current != null);
+			Application.LoadLevel("Lobby");
+		}
 	}
 
 	/// <summary>

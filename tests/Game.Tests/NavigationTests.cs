@@ -237,15 +237,14 @@ public class NavigationTests
 		Assert.Equal(1, Count("clickCarousel", "item", "WatchToEarn"));
 		Assert.Equal(1, Count("watchToEarnDialogView", "source", "carousel"));
 
-		CrossPromotion clicked = null;
 		CrossPromotion promo = UserManager.Instance.GetCrossPromotion("Lobby");
-		carousel.OnCrossPromoClick = p => clicked = p;
-		carousel.SetCrossPromoImage(promo, new Texture2D(4, 2));
 		CarouselCrossPromoLogic promoCard = cards[0].GetComponent<CarouselCrossPromoLogic>();
 		Assert.Equal("Image", promoCard.Image.CurrentSpriteName);
 		promoCard.Button.Click();
 		Assert.Equal(1, Count("clickCarousel", "item", "CrossPromo"));
-		Assert.Same(promo, clicked);
+		Assert.Equal(1, Count("CrossPromoClick", "promoID", promo.ID));
+		Assert.Equal(Util.SetAdjustParams(promo.LinkURL, promo.ID, "Game", PlatformConstants.LINK_SCHEME), Application.OpenedURLs.Last());
+		Assert.Equal(1, TestWorld.User.GetResource("XPromoClick_" + promo.ID).Count);
 
 		Ads.AdNetwork.Show(finished => { });
 		EngineLoop.Run(1.1f);

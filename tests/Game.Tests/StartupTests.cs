@@ -142,20 +142,23 @@ public class StartupTests : IDisposable
 			+ " \"Set\": [{\"Name\": \"VIPPoints\", \"Count\": 40}], \"Experiments\": [{\"Name\": \"XPromoLobby\", \"Value\": 0}]}");
 
 		TestWorld.Restart();
-		int reloads = 0;
-		Start(lobby => lobby.ReloadLobby += () => reloads++);
+		Start();
 		Assert.True(TestWorld.Logged("UserMod_Found"));
 		Assert.Equal(3, Last("UserMod_Executed").Params["Version"]);
-		Assert.Equal(1, reloads);
 		Assert.Equal(credits + 5000, TestWorld.User.Credits);
 		Assert.Equal(40, TestWorld.User.GetResource("VIPPoints").Count);
 		Assert.Equal(0, UserManager.Instance.GetExperiment("XPromoLobby"));
-		Assert.Equal("Fixed", Front<UserModNotif>().Text.text);
+		UserModNotif notice = Front<UserModNotif>();
+		Assert.Equal("Fixed", notice.Text.text);
+		notice.OkButton.Click();
+		EngineLoop.Run(1f);
+		Assert.Equal(new[] { "Lobby", "Lobby" }, Application.LoadedLevels);
+		Assert.Equal(2, StatsManager.Instance.Events.Count(e => e.Name == "Lobby_Started"));
 
 		TestWorld.Restart();
-		Start(lobby => lobby.ReloadLobby += () => reloads++);
+		Start();
 		Assert.False(TestWorld.Logged("UserMod_Executed"));
-		Assert.Equal(1, reloads);
+		Assert.Single(Application.LoadedLevels);
 		Assert.Equal(credits + 5000, TestWorld.User.Credits);
 		Assert.Null(Front<UserModNotif>());
 		TestWorld.NoErrors();
