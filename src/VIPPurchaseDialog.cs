@@ -156,7 +156,7 @@ public class VIPPurchaseDialog : DialogView
 		
 		if(saleActive) {
 			// PercentageDiscount is a fraction: 0.25 shows "25%".
-			SalePercentageDiscount.text = string.Format("{0}%", SaleManager.Instance.ActiveSale.PercentageDiscount * 100);
+			SalePercentageDiscount.text = string.Format("{0:G7}%", SaleManager.Instance.ActiveSale.PercentageDiscount * 100);
 			string timeLeft = SaleManager.Instance.FormatRemainingTime(SaleManager.Instance.ActiveSale);
 			// An empty time string hides both the time and its title.
 			SaleTimeLeftText.gameObject.SetActive(!string.IsNullOrEmpty(timeLeft));

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 
 /// <summary>
@@ -136,7 +137,7 @@ public static class LobbyHost
 				float seconds;
 				if (parts.Length > 1 && float.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds))
 				{
-					EngineLoop.Run(seconds);
+					Wait(seconds);
 					return true;
 				}
 				break;
@@ -158,6 +159,23 @@ public static class LobbyHost
 		}
 		Console.WriteLine("Unknown command or name: " + line);
 		return true;
+	}
+
+	/// <summary>
+	/// Runs the frames at the engine's pace: 1/60 s of the wall clock passes between one frame and the
+	/// next, so game time never runs ahead of the wall clock.
+	/// </summary>
+	private static void Wait(float seconds)
+	{
+		for (int i = 0; i < Math.Round(seconds * 60); i++)
+		{
+			EngineLoop.RunFrames(1);
+			DateTime next = DateTime.UtcNow.AddSeconds(EngineLoop.FrameTime);
+			for (TimeSpan left; (left = next - DateTime.UtcNow) > TimeSpan.Zero; )
+			{
+				Thread.Sleep(left);
+			}
+		}
 	}
 
 	/// <summary>

@@ -129,6 +129,7 @@ namespace Engine
 		{
 			DateTime noon = DateTime.Today.AddHours(12);
 			Replace(PlatformConstants.AfterNoonIncentive, DateTime.Now < noon ? noon : noon.AddDays(1));
+			UserManager.Instance.Save(true);
 		}
 
 		public void FlushAndCreateSaleIncentive()

@@ -34,7 +34,7 @@ public class SaleDialog : DialogView
 			return;
 		}
 
-		PercentText.text = string.Format("{0}%", sale.PercentageDiscount * 100);
+		PercentText.text = string.Format("{0:G7}%", sale.PercentageDiscount * 100);
 		string timeLeft = SaleManager.Instance.FormatRemainingTime(sale);
 		TimeLeftText.gameObject.SetActive(!string.IsNullOrEmpty(timeLeft));
 		TimeLeftText.text = timeLeft;

@@ -17,7 +17,14 @@ namespace Facebook.MiniJSON
 				return null;
 			}
 			int pos = 0;
-			return ParseValue(json, ref pos);
+			try
+			{
+				return ParseValue(json, ref pos);
+			}
+			catch (Exception e) when (e is FormatException || e is OverflowException || e is IndexOutOfRangeException || e is ArgumentOutOfRangeException)
+			{
+				return null; // text that isn't JSON: the library answers null
+			}
 		}
 
 		public static string Serialize(object obj)

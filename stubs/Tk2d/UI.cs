@@ -20,7 +20,7 @@ public class tk2dUIItem : MonoBehaviour
 		{
 			return;
 		}
-		OnClick?.Invoke();
+		tk2dUIMessage.Raise(OnClick);
 		tk2dUIMessage.Send(sendMessageTarget, SendMessageOnClickMethodName, this);
 	}
 }
@@ -43,7 +43,7 @@ public class tk2dUIToggleButton : MonoBehaviour
 			return;
 		}
 		IsOn = !IsOn;
-		OnToggle?.Invoke(this);
+		tk2dUIMessage.Raise(() => OnToggle?.Invoke(this));
 		tk2dUIMessage.Send(sendMessageTarget, SendMessageOnToggleMethodName, this);
 	}
 }
@@ -70,6 +70,19 @@ public class tk2dUITextInput : MonoBehaviour
 
 static class tk2dUIMessage
 {
+	/// Runs a script's handlers as the engine does: what they throw is logged and the game goes on.
+	internal static void Raise(Action handlers)
+	{
+		try
+		{
+			handlers?.Invoke();
+		}
+		catch (Exception e)
+		{
+			Debug.LogError(e.ToString());
+		}
+	}
+
 	internal static void Send(GameObject target, string method, object sender)
 	{
 		if (target != null && !string.IsNullOrEmpty(method))

@@ -361,7 +361,7 @@ namespace UnityEngine
 			{
 				if (bundle == null && bytes != null)
 				{
-					bundle = new AssetBundle(Path.GetFileNameWithoutExtension(url), text);
+					bundle = new AssetBundle(new Uri(url).LocalPath, text);
 				}
 				return bundle;
 			}
@@ -411,29 +411,32 @@ namespace UnityEngine
 		}
 	}
 
-	/// A bundle file: { "assets": { "<name>": <view or any JSON> } }.
+	/// A bundle file: { "assets": { "<name>": <view or any JSON> } }; its audio clips are the files "<bundle>.<name>.wav" beside it.
 	public class AssetBundle : Object
 	{
 		readonly Dictionary<string, JsonElement> assets;
+		readonly Dictionary<string, byte[]> clips;
 
-		internal AssetBundle(string name, string json)
+		internal AssetBundle(string path, string json)
 		{
-			this.name = name;
+			name = Path.GetFileNameWithoutExtension(path);
 			using (JsonDocument doc = JsonDocument.Parse(json))
 			{
 				assets = doc.RootElement.GetProperty("assets").EnumerateObject().ToDictionary(p => p.Name, p => p.Value.Clone());
 			}
+			clips = Directory.GetFiles(Path.GetDirectoryName(path), name + ".*.wav").ToDictionary(f => Path.GetFileNameWithoutExtension(f).Substring(name.Length + 1), File.ReadAllBytes);
 		}
 
 		public bool Contains(string name)
 		{
-			return assets.ContainsKey(name);
+			return assets.ContainsKey(name) || clips.ContainsKey(name);
 		}
 
 		public Object LoadAsset(string name)
 		{
 			JsonElement value;
-			return assets.TryGetValue(name, out value) ? Resources.FromJson(name, value) : null;
+			byte[] clip;
+			return clips.TryGetValue(name, out clip) ? AudioClip.FromWav(name, clip) : assets.TryGetValue(name, out value) ? Resources.FromJson(name, value) : null;
 		}
 
 		public AssetBundleRequest LoadAssetAsync(string name)
@@ -444,6 +447,7 @@ namespace UnityEngine
 		public void Unload(bool unloadAllLoadedObjects)
 		{
 			assets.Clear();
+			clips.Clear();
 		}
 	}
 

@@ -333,6 +333,20 @@ public class SlotComponentTests
 		Assert.Equal(0f, audio.Play(Clip) + audio.Play(Clip, 1, 2, 3) + audio.Play(own) + audio.PlaySound("CreditRoll_MusicLoop", "GoldRush"));
 		Assert.Null(audio.Loop(Clip, 1, 0, 4, Clip));
 		Assert.True(OneShots == 7 && !own.isPlaying && Object.FindObjectsOfType<AudioSource>().Length == sources);
+
+		// A slot bundle's sound: "<bundle>.<name>.wav" beside the bundle file.
+		TestWorld.User.MuteSound = false;
+		string remote = PlatformConstants.REMOTE_GAME_BASE;
+		PlatformConstants.REMOTE_GAME_BASE = new Uri(Path.Combine(Path.GetTempPath(), "lobby-cdn", Guid.NewGuid().ToString("N"))).AbsoluteUri;
+		BundleDescription reels = new BundleDescription { Name = "Reels", Version = 1 };
+		string bundle = new Uri(AssetBundleManager.GetBundleUrl(reels)).LocalPath;
+		Directory.CreateDirectory(Path.GetDirectoryName(bundle));
+		File.WriteAllText(bundle, "{\"assets\": {}}");
+		File.Copy(Path.Combine(Resources.Root, "Audio/PayoutSound.wav"), Path.ChangeExtension(bundle, "Spin.wav"));
+		audio.StartCoroutine(new SlotLoader().Load(reels));
+		Run(0.1f);
+		PlatformConstants.REMOTE_GAME_BASE = remote;
+		Assert.True(audio.PlaySound("Spin", "Reels") == 10f && audio.GetComponent<AudioSource>().LastOneShot.name == "Spin");
 		TestWorld.NoErrors();
 	}
 

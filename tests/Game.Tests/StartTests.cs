@@ -50,7 +50,9 @@ public class StartTests
 		Console.SetOut(output);
 		try
 		{
+			DateTime begun = DateTime.Now;
 			Assert.True(LobbyHost.Execute("wait 1"));
+			Assert.True(DateTime.Now - begun >= TimeSpan.FromSeconds(1) && Time.frameCount == 60);
 			Assert.True(LobbyHost.Execute("show"));
 			Assert.True(LobbyHost.Execute("click Nothing"));
 			Assert.True(LobbyHost.Execute("click DailyBonusButton"));

@@ -107,6 +107,12 @@ public class StartupTests : IDisposable
 		Assert.True(LobbyHost.Click("ActionButton"));
 		Assert.Equal(PlatformConstants.GetConfig<RateAppConfig>().Url, Application.OpenedURLs.Last());
 		Assert.Same(dialog, Current);
+
+		TestWorld.Restart();
+		Serve(Upgrade, "Not JSON");
+		Start();
+		Assert.Contains("[Log] No version upgade data currently found.", Debug.Messages);
+		Assert.Null(Front<GenericDialog>());
 		TestWorld.NoErrors();
 	}
 
@@ -237,6 +243,7 @@ public class StartupTests : IDisposable
 	{
 		TestWorld.Reset();
 		Start();
+		Assert.Contains(UserManager.Instance.LoadUser().Incentives, i => i.Kind == "Noon");
 		Incentive noon = TestWorld.User.Incentives.Single(i => i.Kind == "Noon");
 		Assert.Equal(12, noon.FireTime.Hour);
 		Assert.Contains(ELANManager.Scheduled, n => n.Id == noon.NotificationId);

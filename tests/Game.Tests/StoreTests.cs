@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Threading;
 using Engine;
 using Store;
@@ -198,13 +200,39 @@ public class StoreTests
 
 		InvalidOperationException e = Assert.Throws<InvalidOperationException>(() => store.Populate(0, PlatformConstants.GetConfig<VIPConfig>()));
 		Assert.Equal("VIPConfig tier 0 has 6 packages defined but the UI supports 5", e.Message);
+
+		// A store page of five packages: the click's error is logged and the lobby goes on.
+		string root = Resources.Root;
+		Resources.Root = Path.Combine(Path.GetTempPath(), "lobby-res", Guid.NewGuid().ToString("N"));
+		foreach (string file in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(file.Replace(root, Resources.Root)));
+			File.Copy(file, file.Replace(root, Resources.Root));
+		}
+		JsonNode packages = JsonNode.Parse(File.ReadAllText(Path.Combine(root, "StorePackages.json")));
+		packages["Pages"]["MainPage"].AsArray().RemoveAt(0);
+		File.WriteAllText(Path.Combine(Resources.Root, "StorePackages.json"), packages.ToJsonString());
+		try
+		{
+			TestWorld.Reset();
+			StartLobby();
+			Assert.True(LobbyHost.Click("PurchaseButtonLong"));
+			EngineLoop.Run(0.5f);
+			Assert.Contains(Debug.Messages, m => m.StartsWith("[Error] System.InvalidOperationException: VIPConfig tier 0 has 5 packages"));
+			Assert.True(LobbyHost.Click("DailyBonusButton") && TestWorld.Logged("collectDailyBonus"));
+		}
+		finally
+		{
+			Directory.Delete(Resources.Root, true);
+			Resources.Root = root;
+		}
 	}
 
 	[Fact]
 	public void RunningSaleOpensTheSaleDialogShowsTheWidgetAndLeadsToTheSaleStore()
 	{
 		TestWorld.Reset();
-		StartSale(TimeSpan.FromHours(1), TimeSpan.FromHours(2));
+		StartSale(TimeSpan.FromHours(1), TimeSpan.FromHours(2)).PercentageDiscount = 0.3f;
 		TestWorld.StartLobby();
 		UILogic ui = UnityEngine.Object.FindObjectOfType<UILogic>();
 
@@ -221,7 +249,7 @@ public class StoreTests
 		}
 		SaleDialog dialog = (SaleDialog)ui.DialogManager.Current;
 		EngineLoop.Run(0.5f);
-		Assert.Equal("25%", dialog.PercentText.text);
+		Assert.Equal("30%", dialog.PercentText.text);
 		Assert.Matches("^0:59:[0-5][0-9]$", dialog.TimeLeftText.text);
 		dialog.ShopButton.Click();
 		EngineLoop.Run(0.5f);
@@ -230,12 +258,12 @@ public class StoreTests
 		Assert.True(Logged("buyPageView", "source", "sale"));
 		Assert.True(store.SaleContainer.activeSelf);
 		Assert.False(store.CardContainer.activeSelf);
-		Assert.Equal("25%", store.SalePercentageDiscount.text);
+		Assert.Equal("30%", store.SalePercentageDiscount.text);
 		Assert.Matches("^0:59:[0-5][0-9]$", store.SaleTimeLeftText.text);
 		VIPPackageRow row = store.PackageRows[0];
 		Assert.Equal("$99.99", row.CrossedOffText.text);
 		Assert.True(row.SaleSprite.activeSelf);
-		Assert.Equal("$74", row.ButtonDollarText.text);
+		Assert.Equal("$69", row.ButtonDollarText.text);
 		Assert.Equal(".99", row.ButtonCentsText.text);
 		TestWorld.NoErrors();
 	}

@@ -50,6 +50,7 @@ public static class TestWorld
 		OutOfCreditsDialogXPromo.CrossPromo = null;
 		OutOfCreditsDialogXPromo.CrossPromoImage = null;
 		MultiSlotLoader.TargetMachine = null;
+		PlatformConstants.PurchaseManager = new PurchaseManager();
 		FB.Reset();
 		StoreStandIn.Reset();
 		AdNetwork.Reset();
