@@ -17,8 +17,9 @@ namespace UnityEngine
 		float startTime;
 
 		/// Stand-in record of PlayOneShot calls (for tests).
-		public AudioClip LastOneShot { get; private set; }
-		public int OneShotCount { get; private set; }
+		public readonly List<AudioClip> OneShotClips = new List<AudioClip>();
+		public AudioClip LastOneShot { get { return OneShotClips.LastOrDefault(); } }
+		public int OneShotCount { get { return OneShotClips.Count; } }
 
 		float Elapsed { get { return offset + (playing ? Time.time - startTime : 0); } }
 
@@ -55,8 +56,7 @@ namespace UnityEngine
 
 		public void PlayOneShot(AudioClip clip, float volumeScale = 1)
 		{
-			LastOneShot = clip;
-			OneShotCount++;
+			OneShotClips.Add(clip);
 		}
 
 		void OnEnable()

@@ -90,7 +90,7 @@ namespace UnityEngine
 		}
 
 		/// Builds an inactive template (kept out of the scene) from a view: components, list lengths (a count, or
-		/// { "count", "view" } for elements built from another view), values, parts, messages.
+		/// { "count", "view" } for elements built from another view), values (an asset by its Resources path), parts, messages.
 		internal static GameObject BuildView(string name, JsonElement view)
 		{
 			GameObject root = new GameObject(name, true);
@@ -119,12 +119,7 @@ namespace UnityEngine
 			}
 			if (view.TryGetProperty("values", out part))
 			{
-				foreach (JsonProperty value in part.EnumerateObject())
-				{
-					Component owner;
-					FieldInfo f = FindField(components, value.Name, out owner);
-					f.SetValue(owner, Convert(value.Value, f.FieldType));
-				}
+				SetValues(components, part);
 			}
 			if (view.TryGetProperty("parts", out part))
 			{
@@ -143,6 +138,16 @@ namespace UnityEngine
 				}
 			}
 			return root;
+		}
+
+		static void SetValues(List<Component> components, JsonElement values)
+		{
+			foreach (JsonProperty value in values.EnumerateObject())
+			{
+				Component owner;
+				FieldInfo f = FindField(components, value.Name, out owner);
+				f.SetValue(owner, Convert(value.Value, f.FieldType));
+			}
 		}
 
 		static Type FindType(string name)
@@ -208,7 +213,7 @@ namespace UnityEngine
 		}
 
 		/// The part at path (a blank child when missing): the parts it holds (paths from the root) move into it,
-		/// it gets its components, and "active": false makes it start inactive.
+		/// it gets its components and their values, and "active": false makes it start inactive.
 		static void Place(GameObject root, string path, JsonElement spec)
 		{
 			Transform target = Part(root, path, typeof(Transform));
@@ -226,6 +231,10 @@ namespace UnityEngine
 				{
 					target.gameObject.AddComponent(FindType(c.GetString()));
 				}
+			}
+			if (spec.TryGetProperty("values", out value))
+			{
+				SetValues(target.gameObject.Components, value);
 			}
 			if (spec.TryGetProperty("active", out value))
 			{
@@ -251,7 +260,7 @@ namespace UnityEngine
 			switch (value.ValueKind)
 			{
 				case JsonValueKind.String:
-					return type.IsEnum ? Enum.Parse(type, value.GetString()) : value.GetString();
+					return type.IsEnum ? Enum.Parse(type, value.GetString()) : typeof(Object).IsAssignableFrom(type) ? Load(value.GetString(), type) : value.GetString();
 				case JsonValueKind.Number:
 					return type.IsEnum ? Enum.ToObject(type, value.GetInt32()) : System.Convert.ChangeType(value.GetDouble(), type, CultureInfo.InvariantCulture);
 				default:

@@ -231,6 +231,8 @@ public class DailyBonusTests
 
 		EngineLoop.Run(3.7f);
 		Assert.Equal(1f, dialog.MultiplierText.transform.localScale.x, 2);
+		AudioSource cues = SlotsAudioManager.Instance.GetComponent<AudioSource>();
+		Assert.True(cues.OneShotCount == 4 && cues.LastOneShot.name == "PayoutSound");
 		double counting = double.Parse(dialog.TotalText.text.Replace(",", ""));
 		Assert.InRange(counting, 1, 499);
 		Assert.False(dialog.CollectButton.gameObject.activeSelf);

@@ -380,15 +380,15 @@ public class SlotComponentTests
 		GenericTextDialog text = ui.ShowGenericTextDialog("Body", () => action++, () => close++, false, true, true);
 		text.OnAction = () => hooks++;
 		Frame();
-		Assert.True(!text.HeaderImage.activeSelf && On(text.XButton) && text.CloseButton.transform.localPosition.x == -87f);
+		Assert.True(!text.HeaderImage.activeSelf && On(text.XButton) && text.CloseButton.transform.localPosition.x == -87f && text.AchievementSound.isPlaying);
 		text.ActionButton.Click();
 		Frame();
 		Assert.True(action == 1 && hooks == 1 && close == 0 && text == null);
 
-		GenericTextDialog info = ui.ShowGenericTextDialog("Info", null, () => close++);
+		GenericTextDialog info = ui.ShowGenericTextDialog("Info", null, () => close++, true, false);
 		info.OnClose = () => hooks++;
 		Frame();
-		Assert.True(!On(info.ActionButton) && info.CloseButton.transform.localPosition.x == 0);
+		Assert.True(!On(info.ActionButton) && info.CloseButton.transform.localPosition.x == 0 && !info.AchievementSound.isPlaying);
 		info.CloseButton.Click();
 		Frame();
 		Assert.True(close == 1 && hooks == 2 && info == null);

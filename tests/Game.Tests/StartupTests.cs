@@ -259,7 +259,7 @@ public class StartupTests : IDisposable
 		Start();
 		Assert.True(TestWorld.Logged("Incentives_ReceivedCredits"));
 		Assert.Equal(credits, TestWorld.User.Credits);
-		Assert.Equal("PayoutSound", OneShots.LastOneShot.name);
+		Assert.Contains(OneShots.OneShotClips, c => c.name == "PayoutSound");
 		TestWorld.Restart();
 		Start();
 		Assert.Equal(credits, TestWorld.User.Credits);
@@ -275,7 +275,7 @@ public class StartupTests : IDisposable
 		double credits = TestWorld.User.Credits;
 		Assert.Equal(1, TestWorld.User.GetResource("CollectedPush_p1").Count);
 		Assert.Equal(PushService.DeviceToken, Last("pushRewardCollected").Params["token"]);
-		Assert.Equal("PayoutSound", OneShots.LastOneShot.name);
+		Assert.Contains(OneShots.OneShotClips, c => c.name == "PayoutSound");
 
 		Application.SendPause(true);
 		Assert.Equal(700d, Last("session_end").Params["Inflow.PushNotif"]);
