@@ -94,8 +94,9 @@ public class DailyBonusLobbyLogic : MonoBehaviour
                     flyup2.Fire("+" + creditFlyupAmount + " Bonus", new Vector3(240.0954f, -140.0f, 412f));
                 }
                 // Win points are granted only when the balance before this collection (current
-                // credits minus the collected amount) was under the level's low-balance threshold.
-                if (user.Credits - credits.Count < user.Level.LowBalanceThreshold0)
+                // credits minus the collected amount and the VIP bonus) was under the level's
+                // low-balance threshold.
+                if (user.Credits - credits.Count - VIPBonus < user.Level.LowBalanceThreshold0)
                     user.GrantWinPoints(user.Level.WinPointsOnCollect);
                 IncentiveManager.Instance.FlushAndCreateDailyBonusIncentive();
                 UserManager.Instance.SetQuestResource("Daily_Bonus_Collected", 1, true);
@@ -201,12 +202,14 @@ public class DailyBonusLobbyLogic : MonoBehaviour
         }
         else
         {
+            MultiPromoConfig.Instance.OnPreloadComplete -= multiPromoConfig_OnPreloadComplete;
             MultiPromoConfig.Instance.OnPreloadComplete += multiPromoConfig_OnPreloadComplete;
         }
     }
 
     void multiPromoConfig_OnPreloadComplete()
     {
+        MultiPromoConfig.Instance.OnPreloadComplete -= multiPromoConfig_OnPreloadComplete;
         DisplayMultiPromoDialog();
     }
 

@@ -31,7 +31,16 @@ public class LevelView : MonoBehaviour
   public void ListenForChanges(User user)
   {
     User = user;
+    User.OnExpChanged += OnExpChanged;
     OnExpChanged(user.Exp);
+  }
+
+  private void OnDestroy()
+  {
+    if (User != null)
+    {
+      User.OnExpChanged -= OnExpChanged;
+    }
   }
 
   private void OnExpChanged(double exp)

@@ -204,9 +204,10 @@ public abstract class LobbyBaseBehaviour : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		// Without this, a destroyed lobby would stay subscribed and receive push callbacks. The
-		// asset-bundle error and scroll button subscriptions made in Start are not removed here.
+		// Without this, a destroyed lobby would stay subscribed and receive push and asset-bundle
+		// error callbacks. The scroll button subscriptions made in Start are not removed here.
 		PushHandler.Instance.OnPushDataReceived -= OnPushDataReceived;
+		AssetBundleManager.Instance.OnLoadError -= OnAssetBundleLoadError;
 	}
 
 	private void OnApplicationQuit()

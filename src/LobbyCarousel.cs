@@ -208,19 +208,25 @@ public class LobbyCarousel : MonoBehaviour
 
         if(LeftScrollArrow != null)
         {
-            LeftScrollArrow.OnClick += delegate()
-            {
-                TryAdvancePage(-1);
-            };
+            LeftScrollArrow.OnClick -= LeftScrollArrow_OnClick;
+            LeftScrollArrow.OnClick += LeftScrollArrow_OnClick;
         }
 
         if(RightScrollArrow != null)
         {
-            RightScrollArrow.OnClick += delegate()
-            {
-                TryAdvancePage(1);
-            };
+            RightScrollArrow.OnClick -= RightScrollArrow_OnClick;
+            RightScrollArrow.OnClick += RightScrollArrow_OnClick;
         }       
+    }
+
+    private void LeftScrollArrow_OnClick()
+    {
+        TryAdvancePage(-1);
+    }
+
+    private void RightScrollArrow_OnClick()
+    {
+        TryAdvancePage(1);
     }
 
     private IEnumerator UpdateCarousel()

@@ -43,6 +43,7 @@ public class LobbyLoader
 		yield return Request;
 
 		Asset = Request.assetBundle;
+		Request.Dispose();
 		if (Asset != null)
 		{
 			// The prefab is named after the file name up to its first '.'. A file name with no '.'

@@ -276,14 +276,17 @@ public class LobbyOrthoLogic : LobbyBaseBehaviour
             PersistedLogicManager.Instance.TournamentManger.GetPlayer();
         }
 
-        // Unsubscribed in OnDisable. Start runs only once per object, so re-enabling does not
-        // subscribe again.
-        AdManager.Instance.OnCreditsRedeemed += Ads_OnCreditsRedeemed;
-
 		// Polls once a second until the bonus can be collected.
 		StartCoroutine(UpdateDailyBonusTimer());
 
         PostStart();
+    }
+
+    // Subscribed in OnEnable and unsubscribed in OnDisable, so a re-enabled lobby shows redeemed
+    // credits again.
+    private void OnEnable()
+    {
+        AdManager.Instance.OnCreditsRedeemed += Ads_OnCreditsRedeemed;
     }
 
     private void OnDisable()
@@ -407,6 +410,11 @@ public class LobbyOrthoLogic : LobbyBaseBehaviour
 				}
 				DailyBonusImage.SetSprite("videobonusbutton");
 				DailyTitleSprite.SetSprite("watchtoearn");
+				DailyBonusImage.gameObject.SetActive(true);
+				if (this.RateAppPostBonusUI != null)
+				{
+					RateAppPostBonusUI.gameObject.SetActive(false);
+				}
 				
 				DailyBonusText.text = "Get Credits";
 				// Returns early so the watch-to-earn sprites are kept. Every other path falls
@@ -588,9 +596,10 @@ public class LobbyOrthoLogic : LobbyBaseBehaviour
                     scrollText.Fire("+" + creditSum + " Bonus", new Vector3(240.0954f, -140f, 412.0f));
                 }
 
-                // Win points are granted only when the balance minus the collected count is under
-                // the level's low-balance threshold.
-                if (user.Credits - resource.Count < (user.Level.LowBalanceThreshold0))
+                // Win points are granted only when the balance before this collection (minus the
+                // collected count and the VIP and multiplier credits) is under the level's
+                // low-balance threshold.
+                if (user.Credits - resource.Count - creditPercentBonus - multiplierBonus < (user.Level.LowBalanceThreshold0))
                 {
                     user.GrantWinPoints(user.Level.WinPointsOnCollect);
                 }
@@ -675,6 +684,10 @@ public class LobbyOrthoLogic : LobbyBaseBehaviour
         LobbyWheelResult result = ((LobbyWheelMachine)WheelMachine).Spin();
         if (result == null)
         {
+            if (WheelInstance.CreditView != null)
+            {
+                WheelInstance.CreditView.ResumeUpdates();
+            }
             return;
         }
 
@@ -780,8 +793,9 @@ public class LobbyOrthoLogic : LobbyBaseBehaviour
     {
         foreach (LobbyPage page in this.AllPages)
         {
-           page.transform.localPosition += new Vector3(12, 0, 0);
+           page.transform.localPosition += new Vector3(amount, 0, 0);
         }
+        ScrollArea.ContentLength += amount;
     }
 
     public override void ShowUserMod(UserMod userMod)

@@ -14,10 +14,12 @@ namespace Engine
 	public class User
 	{
 		private double credits;
+		private double exp;
 		private Level level;
 		private BundleConfig lastBundleConfig;
 
 		public event Action<double, double> OnCreditsChanged;
+		public event Action<double> OnExpChanged;
 
 		public string UserID { get; set; }
 		public string DeviceID { get; set; }
@@ -36,7 +38,19 @@ namespace Engine
 			}
 		}
 
-		public double Exp { get; set; }
+		public double Exp
+		{
+			get { return exp; }
+			set
+			{
+				exp = value;
+				if (OnExpChanged != null)
+				{
+					OnExpChanged(value);
+				}
+			}
+		}
+
 		public bool IsFBUser { get; set; }
 		public bool ManagedPlay { get; set; }
 		public DateTime LastCollection { get; set; }

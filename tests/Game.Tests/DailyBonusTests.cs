@@ -95,6 +95,12 @@ public class DailyBonusTests
 		Assert.Equal(9000 + 1100 + 100 + 1200, TestWorld.User.Credits);
 		Assert.Contains("+1400 Bonus", Flyups());
 		Assert.Equal(0, TestWorld.User.GetResource("WinPoints").Count);
+
+		// 4900 before the collection is under the 5000 threshold, whatever the bonuses add.
+		TestWorld.User.Credits = 4900;
+		TestWorld.User.LastCollection = DateTime.Now.AddMinutes(-241);
+		LobbyHost.Click("DailyBonusButton");
+		Assert.Equal(10, TestWorld.User.GetResource("WinPoints").Count);
 	}
 
 	[Fact]
@@ -114,6 +120,14 @@ public class DailyBonusTests
 		Assert.False(lobby.DailyBonusImage.gameObject.activeSelf);
 		Assert.True(lobby.RateAppPostBonusUI.gameObject.activeSelf);
 		Assert.Equal(lobby.DailyBonusText.text, lobby.RateAppPostBonusUI.GetComponentInChildren<tk2dTextMesh>().text);
+
+		UserManager.Instance.SetExperimentOverride("WatchToEarn", 1);
+		EngineLoop.Run(1f);
+		Assert.Equal("Get Credits", lobby.DailyBonusText.text);
+		Assert.True(lobby.DailyBonusImage.gameObject.activeSelf);
+		Assert.False(lobby.RateAppPostBonusUI.gameObject.activeSelf);
+		UserManager.Instance.SetExperimentOverride("WatchToEarn", 0);
+		EngineLoop.Run(1f);
 
 		Assert.True(LobbyHost.Click("RateAppPostBonusUI"));
 		Assert.IsType<RateAppDialogV2>(CurrentDialog);
@@ -292,13 +306,15 @@ public class DailyBonusTests
 		DailyBonusLobbyLogic widget = lobby.GetComponent<DailyBonusLobbyLogic>();
 		tk2dSlicedSprite sprite = widget.CollectButton.GetComponentInChildren<tk2dSlicedSprite>();
 		TestWorld.User.GetResource("VIPPoints").Count = 2000;
+		TestWorld.User.Credits = 4950;
 		Assert.Equal("ui_button_chrome_green", sprite.CurrentSpriteName);
 		Assert.True(widget.CollectText.gameObject.activeSelf);
 
 		widget.CollectButton.Click();
 		EngineLoop.RunFrames(1);
 
-		Assert.Equal(3200, TestWorld.User.Credits);
+		Assert.Equal(6150, TestWorld.User.Credits);
+		Assert.Equal(10, TestWorld.User.GetResource("WinPoints").Count);
 		Assert.Equal(new[] { "+1000 Credits", "+200 Bonus" }, Flyups());
 		Assert.True(TestWorld.Logged("collectDailyBonus"));
 		Assert.Equal("ui_button_chrome_gray", sprite.CurrentSpriteName);

@@ -270,6 +270,8 @@ public class SlotComponentTests
 		area.TargetPosition.position = new Vector3(2, 0, 0);
 		Frame();
 		Assert.Equal(new[] { 64f, 1f, 32f }, new[] { level.BackgroundSlice.dimensions.x, level.LevelText.transform.position.x, level.FillSlice.dimensions.x });
+		TestWorld.User.Exp = 4000;
+		Assert.True(level.LevelText.text == "Level 3" && level.FillSlice.dimensions.x == 16f);
 
 		CreditView credits = Make<CreditView>();
 		credits.ListenForChanges(TestWorld.User);

@@ -182,6 +182,7 @@ public class StartupTests : IDisposable
 		Assert.Equal("PokerPromo", Last("CrossPromoView").Params["promoID"]);
 		Assert.True(TestWorld.Logged("CrossPromoFirstView"));
 		Assert.Equal(12f, FirstPageX(lobby));
+		Assert.Equal(2 * 16f + 12f + 5f, lobby.ScrollArea.ContentLength);
 		tk2dUIItem card = lobby.PageContainer.GetComponentsInChildren<tk2dUIItem>().Single(i => i.transform.localPosition.x == -14f);
 		Assert.Equal("Image", card.GetComponent<tk2dSprite>().CurrentSpriteName);
 		Assert.Equal("PokerPromo", OutOfCreditsDialogXPromo.CrossPromo.ID);
