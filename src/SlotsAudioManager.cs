@@ -107,10 +107,11 @@ public class SlotsAudioManager : MonoBehaviour
       AudioSource src = BuildNewAudioSource();
       playingSources.Add(src);
       src.clip = clip;
+      src.volume = vol;
       src.time = offset;
       src.Play();
-      // LoopEnd stops the source after length seconds. When length is -1, the wait ends at once.
-      StartCoroutine(LoopEnd(src, length, vol));
+      // LoopEnd stops the source after length seconds; a length of -1 plays the rest of the clip.
+      StartCoroutine(LoopEnd(src, length == -1 ? clip.length - offset : length, vol));
       // Returns 0 when muted. Example: a 3 s clip at offset 1 returns 2.
       return clip.length - offset;
     }
@@ -142,7 +143,7 @@ public class SlotsAudioManager : MonoBehaviour
       playingSources.Add(src);
       src.time = offset;
       src.Play();
-      StartCoroutine(LoopEnd(src, length, vol));
+      StartCoroutine(LoopEnd(src, length == -1 ? src.clip.length - offset : length, vol));
       return src.clip.length - offset;
     }
     else
@@ -155,8 +156,7 @@ public class SlotsAudioManager : MonoBehaviour
   {
     if (soundFiles.Count > 0)
     {
-      // vol and offset are ignored; the clip plays at full volume from its start.
-      return Instance.Play(soundFiles[Random.Range(0, soundFiles.Count)]);
+      return Instance.Play(soundFiles[Random.Range(0, soundFiles.Count)], vol, offset);
     }
     return 0;
   }
@@ -165,7 +165,7 @@ public class SlotsAudioManager : MonoBehaviour
   {
     // An empty list throws here, unlike the overload that takes clips.
     string sound = soundNames[Random.Range(0, soundNames.Count)];
-    return Instance.Play(Resources.Load("Audio/" + sound) as AudioClip);
+    return Instance.Play(Resources.Load("Audio/" + sound) as AudioClip, vol, offset);
   }
 
   public void Stop()
@@ -175,8 +175,7 @@ public class SlotsAudioManager : MonoBehaviour
 
   public AudioSource Loop(string sound, string machineName, float vol = 1, float startOffset = 0, float totalLength = 5, AudioClip endingClip = null)
   {
-    // Only the clip is passed on, so the other arguments fall back to their defaults.
-    return Loop(GetSound(sound, machineName));
+    return Loop(GetSound(sound, machineName), vol, startOffset, totalLength, endingClip);
   }
 
   public AudioSource Loop(AudioClip clip, float vol = 1, float startOffset = 0, float totalLength = 5, AudioClip endingClip = null)
@@ -186,6 +185,7 @@ public class SlotsAudioManager : MonoBehaviour
       AudioSource src = BuildNewAudioSource();
       playingSources.Add(src);
       src.clip = clip;
+      src.volume = vol;
       src.loop = true;
       src.time = startOffset;
       src.Play();
@@ -226,7 +226,7 @@ public class SlotsAudioManager : MonoBehaviour
   }
 
   /// <summary>
-  /// Stops the source but keeps its GameObject.
+  /// Stops the source, and destroys the GameObject of one that BuildNewAudioSource made.
   /// </summary>
   private void KillAudioSource(AudioSource src)
   {
@@ -237,6 +237,10 @@ public class SlotsAudioManager : MonoBehaviour
         playingSources.Remove(src);
       }
       src.Stop();
+      if (src.name == "LoopingAudioSource")
+      {
+        Destroy(src.gameObject);
+      }
     }
   }
 

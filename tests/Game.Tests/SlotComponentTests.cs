@@ -347,6 +347,12 @@ public class SlotComponentTests
 		Run(0.1f);
 		PlatformConstants.REMOTE_GAME_BASE = remote;
 		Assert.True(audio.PlaySound("Spin", "Reels") == 10f && audio.GetComponent<AudioSource>().LastOneShot.name == "Spin");
+
+		// An offset play lasts the rest of its clip; it and a loop by name keep the caller's volume, and the loop its end.
+		AudioSource named = audio.Loop("CreditRoll_MusicLoop", "GoldRush", 0.5f, 0, 4, Clip);
+		Assert.True(audio.PlaySound("CreditRoll_MusicLoop", "GoldRush", 0.5f, 2) == 8f && named.volume == 0.5f);
+		Run(4.1f);
+		Assert.True(Playing == 2 && Object.FindObjectsOfType<AudioSource>().Count(s => s.isPlaying && s.volume == 0.5f) == 1);
 		TestWorld.NoErrors();
 	}
 
