@@ -117,9 +117,9 @@ public class GenericTextDialog : DialogView
             }
         }
         
-        // ClickClose and OnAction are not reset, so they are still set on the next use of this
-        // instance.
+        // OnAction is not reset, so it is still set on the next use of this instance.
         OnClose = null;
+        ClickClose = null;
         ClickAction = null;
     }
 }

@@ -144,8 +144,8 @@ public class HelpDialog : DialogView
                 }
             }
              
-            // Content length is counted as 100 per row, while rows are placed 70 apart.
-            Scroll.ContentLength = itemEntries * 100;
+            // Content length is the span the rows (70 each) and separators (20 each) took from the start.
+            Scroll.ContentLength = 70f - x;
         }
     }
     

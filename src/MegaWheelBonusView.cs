@@ -325,7 +325,7 @@ public class MegaWheelBonusView : BonusView, IBonusView
         if (this.GrandJackpotSlice != null) { this.GrandJackpotSlice.gameObject.SetActive(false); }
 
         //set payouts
-        for (int i = 0; i < this.PayoutText.Length; ++i)
+        for (int i = 0; i < this.PayoutText.Length && i < slicePayouts.Count; ++i)
         {
             radians = (i * this.WheelSliceRads) + offset;
             // Sin gives x and cos gives y, so angle 0 points straight up and angles grow

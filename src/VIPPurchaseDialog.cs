@@ -371,11 +371,13 @@ public class VIPPurchaseDialog : DialogView
 			MessageDialog.gameObject.SetActive(false);
 			CelebrationDialog.gameObject.SetActive(true);
 			CelebrationDialog.SetData(attempt.Package as CreditPackage);
+			CelebrationDialog.CloseButton.OnClick -= OnClose;
 			CelebrationDialog.CloseButton.OnClick += OnClose;
 		}
 		else if (MessageDialog != null)
 		{
 			MessageDialog.ShowSuccess();
+			MessageDialog.CloseButton.OnClick -= OnClose;
 			MessageDialog.CloseButton.OnClick += OnClose;
 		}
 		
@@ -403,6 +405,7 @@ public class VIPPurchaseDialog : DialogView
 			// Only in the external flow does the error's close button close this dialog.
 			if (!string.IsNullOrEmpty(ExternalSource))
 			{
+				MessageDialog.CloseButton.OnClick -= OnClose;
 				MessageDialog.CloseButton.OnClick += OnClose;
 			}
 		}

@@ -137,6 +137,8 @@ public class SlotComponentTests
 			Run(4f);
 		}
 		TestWorld.NoErrors();
+		view.Init(1, new Resource { Name = "Credits", Count = payouts[1] }, payouts.GetRange(0, 6), 500);
+		Assert.True(view.PayoutText[5].text == "2\n0\n0" && Spin(view) == 1);
 	}
 
 	[Fact]
@@ -191,7 +193,7 @@ public class SlotComponentTests
 		LoadingPanelEntry[] rows = help.Content.GetComponentsInChildren<LoadingPanelEntry>();
 		Assert.Equal(new float[] { 70, 0, -90, -160, -230, -300, -390 }, rows.Select(r => r.transform.localPosition.y));
 		Assert.Equal(new float[] { -80, -380 }, help.Content.GetComponentsInChildren<Transform>().Where(t => t.name.StartsWith("LoadingPanelSep")).Select(t => t.localPosition.y));
-		Assert.Equal(700, help.Scroll.ContentLength);
+		Assert.Equal(530, help.Scroll.ContentLength);
 		Assert.Equal("3x = 2,500\n4x = 10,000\n5x = 50,000", rows[2].Text.text);
 		Assert.Equal("3x = 100\n4x = 500\n5x = 2,005", rows[5].Text.text);
 		Assert.True(rows[3].Sprite.CurrentSpriteName == "GoldRush_Symbols" && Math.Abs(rows[3].Sprite.ClipRect.y - 2f / 3f) < 1e-4);
@@ -390,8 +392,11 @@ public class SlotComponentTests
 		Frame();
 		Assert.True(!On(info.ActionButton) && info.CloseButton.transform.localPosition.x == 0 && !info.AchievementSound.isPlaying);
 		info.CloseButton.Click();
+		info.Init("Again", null, () => hooks += 5);
+		info.Open();
+		info.CloseButton.Click();
 		Frame();
-		Assert.True(close == 1 && hooks == 2 && info == null);
+		Assert.True(close == 1 && hooks == 7 && info == null);
 		TestWorld.NoErrors();
 	}
 
