@@ -36,13 +36,17 @@ public class FBGiftCell : MonoBehaviour
         if (friend != null)
         {
             var url = friend.ImageUrl;
-            // Image is not null-checked, unlike in FBFriendCell, so a destroyed cell before the
-            // download ends reaches Image in the callback.
+            // Runs on the shared UnityRunner, so the cell may be destroyed before the download ends.
             UnityRunner.Instance.StartCoroutine(LoadProfilePic(url, (Texture2D t) =>
             {
                 if (t == null)
                 {
                     Debug.LogError("Bad texture from profile pic");
+                    return;
+                }
+
+                if (Image == null)
+                {
                     return;
                 }
 

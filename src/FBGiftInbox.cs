@@ -118,8 +118,8 @@ public class FBGiftInbox : DialogView
                 // -120.
                 cell.transform.localPosition = new Vector3(0, i * -CellSpaceY);
 
-                // Find the friend who sent me the gift
-                FBUser friend =
+                // Find the friend who sent me the gift; a request without a sender matches none
+                FBUser friend = requests[i].From == null ? null :
                     friends.FirstOrDefault((f) => (f.Id == requests[i].From.Id));
 
                 // Populate the cell with the data

@@ -231,7 +231,7 @@ public class FacebookLobbyLogic : MonoBehaviour
             tries++;
         }
 
-        if (tries >= 20)
+        if (waiting)
         {
             StatsManager.Instance.LogEvent("ParseLoadUserTimeout", new Dictionary<string, object>());
             ShowGenericDialog(string.Empty, "There was an error synchronizing your progress. Please check your connection or try again later.", null);
@@ -289,9 +289,11 @@ public class FacebookLobbyLogic : MonoBehaviour
         if (fbConfig != null)
             rewardCredits = fbConfig.CreditGrantOnSignup;
         
-        // Dictionary.Add throws if the key already exists, so this path assumes the bonus was not
-        // granted before; the Start check hides the button in that case.
-        localUser.Resources.Add("FBLoginBonus", new Resource { Name = "FBLoginBonus", Count = 1 }); // mark as aleady granted
+        // Granted once: a later login (from the gift button, or a second confirm) adds no credits.
+        if (localUser.Resources.ContainsKey("FBLoginBonus"))
+            rewardCredits = 0;
+        else
+            localUser.Resources.Add("FBLoginBonus", new Resource { Name = "FBLoginBonus", Count = 1 }); // mark as aleady granted
         localUser.Credits += rewardCredits;
         localUser.IsFBUser = true;
         UserManager.Instance.Save(true);
@@ -307,11 +309,11 @@ public class FacebookLobbyLogic : MonoBehaviour
         SlotsAudioManager.Instance.Play(Resources.Load("Audio/CreditsRollUp") as AudioClip);
 
         float durationSeconds = 3f;
-        if (CoinEmitter != null)
+        if (CoinEmitter != null && rewardCredits > 0)
         {
             CoinEmitter.Emit(60, durationSeconds, Rect.MinMaxRect(-150f, 100f, -50f, 40f));
         }
-        if (FlyupTextPrefab != null)
+        if (FlyupTextPrefab != null && rewardCredits > 0)
         {
             FlyupText flyup = Instantiate(FlyupTextPrefab, Vector3.zero, Quaternion.identity) as FlyupText;
             flyup.Fire("+" + rewardCredits + " Credits", new Vector3(240f, -164.8704f, 412f));

@@ -205,6 +205,7 @@ public class MFSDialog : DialogView
 
         // Friends already sent to are skipped and the rest are capped at 50, in the order given.
         PopulatedFriends = tabUsers.Where(u => !SentRequests.Contains(u.Id)).Take(50).ToList();
+        FriendCells = new List<FBFriendCell>();
         if (NoFriendsDisplay != null)
         {
             // Shown exactly while the list is empty.
@@ -214,8 +215,6 @@ public class MFSDialog : DialogView
         {
             return;
         }
-        
-        FriendCells = new List<FBFriendCell>();
         
         for (int i = 0; i < PopulatedFriends.Count; i++) 
         {
@@ -320,8 +319,12 @@ public class MFSDialog : DialogView
     
     private void SendGiftCallback(FBFriendCell cell)
     {
+        // With no gift config nothing is sent, so the row stays and is not recorded as sent.
+        if(GiftConfig == null)
+        {
+            return;
+        }
         SentRequests.Add(cell.User.Id);
-        // GiftConfig is not null-checked here, unlike in SendButton_OnClick.
         StatsManager.Instance.LogEvent("FacebookGiftReciprocated", new Dictionary<string, object>()
         {
             {"id", GiftConfig.ObjectId},

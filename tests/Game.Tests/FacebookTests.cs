@@ -123,6 +123,13 @@ public class FacebookTests
 		Assert.DoesNotContain(Debug.Messages, m => m.Contains("Asking for email"));
 		Assert.Equal(credits, TestWorld.User.Credits);
 		Assert.Equal(1, TestWorld.User.Resources["FBLoginBonus"].Count);
+		FB.Reset();
+		Step(() => Lobby.GiftButton.Click());
+		Step(() => Assert.IsType<GenericDialog>(UI.DialogManager.Current).ActionButton.Click());
+		Step(() => Assert.IsType<FBLoginPrompt>(UI.DialogManager.Current).OkButton.Click());
+		EngineLoop.Run(3.5f);
+		Assert.StartsWith("You've successfully connected!", Assert.IsType<GenericDialog>(UI.DialogManager.Current).BodyText.text);
+		Assert.Equal(credits, TestWorld.User.Credits);
 		AssertNoErrors();
 	}
 
@@ -192,6 +199,8 @@ public class FacebookTests
 		Assert.False(dialog.Inbox.gameObject.activeSelf);
 		Assert.True(dialog.Mfs.gameObject.activeSelf);
 		Assert.False(Lobby.GiftBadge.gameObject.activeSelf);
+		dialog.Inbox.Populate(new List<FBRequest> { new FBRequest { Id = "1" } }, new List<FBUser> { new FBUser() }, null, null);
+		Assert.Equal("1,000", dialog.Inbox.TotalReward.text);
 		AssertNoErrors();
 	}
 
@@ -282,6 +291,8 @@ public class FacebookTests
 		Step(() => mfs.SearchBox.Type("zzz"));
 		Assert.Empty(Rows(mfs));
 		Assert.True(mfs.NoFriendsDisplay.activeSelf);
+		Step(() => mfs.SelectAllToggle.Click());
+		Assert.False(mfs.SendAllButton.GetComponent<Collider>().enabled);
 		Step(() => LobbyHost.Click("ClearButton"));
 		Assert.False(mfs.NoFriendsDisplay.activeSelf);
 		Assert.True(mfs.PlayingToggle.IsOn);
