@@ -83,7 +83,7 @@ public class HelpDialog : DialogView
                                 newEntryText.Sprite.SetSprite(spriteSource, spriteName);
                                 // Moves the sprite so the kept band sits where the whole sprite's
                                 // centre was.
-                                newEntryText.Sprite.transform.localPosition = new Vector3(newEntryText.Sprite.transform.localPosition.x, newEntryText.Sprite.transform.localPosition.y - (newEntryText.Sprite.GetBounds().size.y)/2 + (newEntryText.Sprite.GetBounds().size.y)/row *  ((float)column - 0.5f), newEntryText.Sprite.transform.localPosition.z);
+                                newEntryText.Sprite.transform.localPosition = new Vector3(newEntryText.Sprite.transform.localPosition.x, newEntryText.Sprite.transform.localPosition.y - (newEntryText.Sprite.GetBounds().size.y)/2 + (newEntryText.Sprite.GetBounds().size.y)/row *  (column - 0.5f), newEntryText.Sprite.transform.localPosition.z);
                             }
                             else
                             {
@@ -119,7 +119,7 @@ public class HelpDialog : DialogView
                                 size = 1f/row;
                                 offset = 1f-(size * column);
                                 newEntrySymbol.Sprite.SetSprite(spriteSource, spriteName);
-                                newEntrySymbol.Sprite.transform.localPosition = new Vector3(newEntrySymbol.Sprite.transform.localPosition.x, newEntrySymbol.Sprite.transform.localPosition.y - (newEntrySymbol.Sprite.GetBounds().size.y)/2 + (newEntrySymbol.Sprite.GetBounds().size.y)/row *  ((float)column - 0.5f), newEntrySymbol.Sprite.transform.localPosition.z);
+                                newEntrySymbol.Sprite.transform.localPosition = new Vector3(newEntrySymbol.Sprite.transform.localPosition.x, newEntrySymbol.Sprite.transform.localPosition.y - (newEntrySymbol.Sprite.GetBounds().size.y)/2 + (newEntrySymbol.Sprite.GetBounds().size.y)/row *  (column - 0.5f), newEntrySymbol.Sprite.transform.localPosition.z);
                             }
                             else
                             {

@@ -118,7 +118,7 @@ public class HighRollerLobbyLogic : MonoBehaviour
         }
 
         // this is slightly longer than the length of the anim based on animation timing curve.
-        Invoke("EndHighRollerTransition", (3f));
+        Invoke("EndHighRollerTransition", 3f);
     }
 
     private void EndHighRollerTransition()

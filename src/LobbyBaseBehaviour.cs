@@ -348,7 +348,7 @@ public abstract class LobbyBaseBehaviour : MonoBehaviour
 		// start showing download progress, wait for the bundle to pre cache
 		card.ShowDownloadProgress(loader);
 		string url = AssetBundleManager.GetBundleUrl(bundle);
-		yield return StartCoroutine(loader.LoadBundle(url, (int)bundle.Version, machineName + "Machine"));
+		yield return StartCoroutine(loader.LoadBundle(url, bundle.Version, machineName + "Machine"));
 
 		// done downloading, default back to comingsoon immediately (it should only stick for a few frames until the slot loads)
 		card.EndDownloadProgress();

@@ -103,7 +103,7 @@ public class LobbyOrthoLogic : LobbyBaseBehaviour
         this.TK2DCamera = Camera.main.GetComponent<tk2dCamera>();
         // World units per page, used for page spacing, scroll length and paging. Example: width
         // 1024 with orthographic size 64 gives 16 units.
-        this.PageUnitWidth = (float)this.TK2DCamera.nativeResolutionWidth / (float)this.TK2DCamera.CameraSettings.orthographicSize;
+        this.PageUnitWidth = (float)this.TK2DCamera.nativeResolutionWidth / this.TK2DCamera.CameraSettings.orthographicSize;
 
         this.InitProgressives();
 
@@ -162,7 +162,7 @@ public class LobbyOrthoLogic : LobbyBaseBehaviour
             page.Populate(this.Layouts[i]);
             // Page i sits at i * PageUnitWidth + PageOffset. Example: width 16 and offset 12 put
             // page 2 at 44.
-            page.transform.localPosition = new Vector3(((float)i * this.PageUnitWidth) + this.PageOffset, 0.0f, 0.0f);
+            page.transform.localPosition = new Vector3((i * this.PageUnitWidth) + this.PageOffset, 0.0f, 0.0f);
             page.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
 
             page.OnCardClick += OnCardClick;
@@ -249,7 +249,7 @@ public class LobbyOrthoLogic : LobbyBaseBehaviour
             var textReference = this.RateAppPostBonusUI.transform.Find("Text");
             if (textReference != null)
             {
-                this.RateAppTimerText = (tk2dTextMesh)textReference.GetComponent<tk2dTextMesh>();
+                this.RateAppTimerText = textReference.GetComponent<tk2dTextMesh>();
             }
 
             this.RateAppPostBonusUI.OnClick += delegate
@@ -620,7 +620,7 @@ public class LobbyOrthoLogic : LobbyBaseBehaviour
             {
                 WheelInstance = Instantiate(this.LobbyWheelPrefab) as LobbyWheel;
                 WheelInstance.transform.SetParent(this.WheelContainer.transform, false);
-                WheelInstance.UpdatePayouts(((LobbyWheelMachine)WheelMachine).GetPayoutMap());
+                WheelInstance.UpdatePayouts(WheelMachine.GetPayoutMap());
 
 	            if (WheelInstance.CreditView != null)
 	            {
@@ -652,7 +652,7 @@ public class LobbyOrthoLogic : LobbyBaseBehaviour
         }
         else
         {
-            return ((LobbyWheelMachine)WheelMachine).CanSpin();
+            return WheelMachine.CanSpin();
         }
     }
 
@@ -681,7 +681,7 @@ public class LobbyOrthoLogic : LobbyBaseBehaviour
             WheelInstance.CreditView.PauseUpdates();
         }
 
-        LobbyWheelResult result = ((LobbyWheelMachine)WheelMachine).Spin();
+        LobbyWheelResult result = WheelMachine.Spin();
         if (result == null)
         {
             if (WheelInstance.CreditView != null)
@@ -859,7 +859,7 @@ public class LobbyOrthoLogic : LobbyBaseBehaviour
         vfxLive = VFXShimmerPool[twoMinus];
         vfxLive.SetActive(false);
 
-        int pageToShimmer = (int)(VFXTick % AllPages.Length);
+        int pageToShimmer = VFXTick % AllPages.Length;
         if (AllPages[pageToShimmer] != null)
         {
             AllPages[pageToShimmer].ShineRandom();

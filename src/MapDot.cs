@@ -24,7 +24,7 @@ public class MapDot : MonoBehaviour
         float timescale = 0.5f;
         if (UserManager.Instance.User.Level.LevelNum > 5)
         {
-            timescale =(float) 5.0f / UserManager.Instance.User.Level.LevelNum;
+            timescale = 5.0f / UserManager.Instance.User.Level.LevelNum;
         }
         yield return new WaitForSeconds(Level * timescale);
         if (UserManager.Instance.User.Level.LevelNum >= Level)

@@ -311,7 +311,7 @@ public class MegaWheelBonusView : BonusView, IBonusView
     {
         this.Payouts = slicePayouts.ToArray();
         // Every slice gets an equal angle. Example: 12 slices gives 2π / 12 ≈ 0.524 rad each.
-        this.WheelSliceRads = TwoPI / (float)slicePayouts.Count;
+        this.WheelSliceRads = TwoPI / slicePayouts.Count;
 
         if (slicePayouts.Count != this.PayoutText.Length)
         {

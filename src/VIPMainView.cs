@@ -80,7 +80,7 @@ public class VIPMainView
 		if (ProgressBarSprite != null)
 		{
 			var delta = nextLevel.PointRequirement - level.PointRequirement;
-			var progress = (float)1.0f;
+			var progress = 1.0f;
 
 			// Example: requirements 1000 and 5000 with 2500 points give (2500 - 1000) / 4000 =
 			// 0.375 of the bar.

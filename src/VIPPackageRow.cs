@@ -97,16 +97,16 @@ public class VIPPackageRow : MonoBehaviour
 				credits = package.BaseCredits;
 				
 				// HOTween finds "Credits" by name, so renaming the property stops the roll-up.
-				HOTween.To(this, 2f, new TweenParms().Prop("Credits", new PlugDouble((double)package.Quantity)).Delay(0.9f));
+				HOTween.To(this, 2f, new TweenParms().Prop("Credits", new PlugDouble(package.Quantity)).Delay(0.9f));
 			}
 		}
 
 		if (BuyButton != null)
 		{
 			// Price is in cents: 1999 becomes 19.99 and shows as "$19" and ".99".
-			decimal intPart = (decimal)package.Price  / (decimal) 100;
+			decimal intPart = (decimal)package.Price  / 100;
 			ButtonDollarText.text = "$" + decimal.Truncate(intPart);
-			ButtonCentsText.text =  "."+decimal.Truncate((intPart - decimal.Truncate(intPart)) * (decimal)100).ToString("00");
+			ButtonCentsText.text =  "."+decimal.Truncate((intPart - decimal.Truncate(intPart)) * 100).ToString("00");
 		}
 
 		if (VIPPointText != null)
@@ -136,8 +136,8 @@ public class VIPPackageRow : MonoBehaviour
 
 				// Example: 10000 credits at a baseline of 200 per dollar gives Estimate(50) = 50.
 				// At price 2999, value is Estimate(20.01) = 20 and percent is 40.
-				var smallestCost = Estimate ((float)package.BaseCredits / smallestCreditsPerDollar);
-				var value = Estimate (smallestCost - (float)package.Price/100.0f);
+				var smallestCost = Estimate (package.BaseCredits / smallestCreditsPerDollar);
+				var value = Estimate (smallestCost - package.Price/100.0f);
 				var percent = Mathf.Round (value/smallestCost * 100.0f);
 				
 				// Style 0 shows no badge. Style 1 shows the baseline cost, style 2 the dollars

@@ -113,8 +113,8 @@ public class VIPPurchaseDialog : DialogView
 		}
 
 		List<CreditPackage> packages = PlatformConstants.PurchaseManager.GetPackagesForPage<CreditPackage>("MainPage", 6);
-		// Highest price first. Prices are cast to int before subtracting.
-		packages.Sort((CreditPackage p1, CreditPackage p2) => (int)p2.Price - (int)p1.Price);
+		// Highest price first.
+		packages.Sort((CreditPackage p1, CreditPackage p2) => p2.Price - p1.Price);
 
 		VIPTier tier = config.Tiers[tierIndex];
 
@@ -370,7 +370,7 @@ public class VIPPurchaseDialog : DialogView
 		{
 			MessageDialog.gameObject.SetActive(false);
 			CelebrationDialog.gameObject.SetActive(true);
-			CelebrationDialog.SetData(attempt.Package as CreditPackage);
+			CelebrationDialog.SetData(attempt.Package);
 			CelebrationDialog.CloseButton.OnClick -= OnClose;
 			CelebrationDialog.CloseButton.OnClick += OnClose;
 		}
