@@ -136,12 +136,12 @@ public class BetTooltip : MonoBehaviour
 	
 	private void CloseAnimation(Action onComplete)
 	{
-		var parts = new TweenParms().Prop("localScale", new Vector3(0, 0, 1));
+		var parms = new TweenParms().Prop("localScale", new Vector3(0, 0, 1));
 		if (onComplete != null)
 		{
-			parts = parts.OnComplete(() => onComplete());
+			parms = parms.OnComplete(() => onComplete());
 		}
-		HOTween.To(RootTooltip.transform, 0.16f, parts);
+		HOTween.To(RootTooltip.transform, 0.16f, parms);
 		// The state becomes Nothing at once, not when the tween ends, so a reopen requested in
 		// onComplete passes the Nothing check.
 		ShowType = Showing.Nothing;

@@ -86,18 +86,18 @@ public class DailyBonusDialog : DialogView
         if (Streak <= 5)
         {
             tk2dSprite daySprite = DaySprites[Streak - 1];
-            tk2dTextMesh DayText1 = DayText[Streak - 1];
-            tk2dTextMesh DayText2 = null;
+            tk2dTextMesh todayText = DayText[Streak - 1];
+            tk2dTextMesh tomorrowText = null;
             // On day 5 there is no next cell, so "Tomorrow" is written only when a later entry
             // exists.
             if (DayText.Count > Streak)
             {
-                DayText2 = DayText[Streak];
+                tomorrowText = DayText[Streak];
             }
-            DayText1.text = "Today";
-            if (DayText2 != null)
+            todayText.text = "Today";
+            if (tomorrowText != null)
             {
-                DayText2.text = "Tomorrow";
+                tomorrowText.text = "Tomorrow";
             }
 
             HOTween.To(daySprite.transform, 1f, new TweenParms().
@@ -126,10 +126,10 @@ public class DailyBonusDialog : DialogView
         {
             // Streaks above 5 fling the title and all five day sprites off screen and show the
             // streak number instead; DaySprites needs at least five entries.
-            float doubleDelay = 2f;
-            float tripleDelay = 0.1f;
-            float quadDelay = 0.175f;
-            float quintDelay = 0.25f;
+            float flingDuration = 2f;
+            float centerDelay = 0.1f;
+            float innerDelay = 0.175f;
+            float outerDelay = 0.25f;
 
             StreakText.text = Streak.ToString();
             StreakTextShadow.text = Streak.ToString();
@@ -143,94 +143,94 @@ public class DailyBonusDialog : DialogView
 
             // The true flag makes these values relative offsets added to the current position,
             // scale and rotation, not absolute targets.
-            HOTween.To(TitleSprite.transform, doubleDelay, new TweenParms().
+            HOTween.To(TitleSprite.transform, flingDuration, new TweenParms().
                 Prop("position", new Vector3(0, 1000, 0), true).
-                Delay(tripleDelay).
+                Delay(centerDelay).
                 Ease(EaseType.Linear));
 
-            HOTween.To(DaySprites[0].transform, doubleDelay, new TweenParms().
+            HOTween.To(DaySprites[0].transform, flingDuration, new TweenParms().
                 Prop("position", new Vector3(-1000, 250, 0), true).
-                Delay(quintDelay).
+                Delay(outerDelay).
                 Ease(EaseType.Linear));
 
-            HOTween.To(DaySprites[1].transform, doubleDelay, new TweenParms().
+            HOTween.To(DaySprites[1].transform, flingDuration, new TweenParms().
                 Prop("position", new Vector3(-500, 500, 0), true).
-                Delay(quadDelay).
+                Delay(innerDelay).
                 Ease(EaseType.Linear));
 
-            HOTween.To(DaySprites[2].transform, doubleDelay, new TweenParms().
+            HOTween.To(DaySprites[2].transform, flingDuration, new TweenParms().
                 Prop("position", new Vector3(0, 1000, 0), true).
-                Delay(tripleDelay).
+                Delay(centerDelay).
                 Ease(EaseType.Linear));
 
-            HOTween.To(DaySprites[3].transform, doubleDelay, new TweenParms().
+            HOTween.To(DaySprites[3].transform, flingDuration, new TweenParms().
                 Prop("position", new Vector3(500, 500, 0), true).
-                Delay(quadDelay).
+                Delay(innerDelay).
                 Ease(EaseType.Linear));
 
-            HOTween.To(DaySprites[4].transform, doubleDelay, new TweenParms().
+            HOTween.To(DaySprites[4].transform, flingDuration, new TweenParms().
                 Prop("position", new Vector3(1000, 250, 0), true).
-                Delay(quintDelay).
+                Delay(outerDelay).
                 Ease(EaseType.Linear));
 
-            HOTween.To(DaySprites[0].transform, doubleDelay, new TweenParms().
+            HOTween.To(DaySprites[0].transform, flingDuration, new TweenParms().
                 Prop("localScale", new Vector3(10, 9, 0), true).
-                Delay(quintDelay).
+                Delay(outerDelay).
                 Ease(EaseType.Linear));
 
-            HOTween.To(DaySprites[1].transform, doubleDelay, new TweenParms().
+            HOTween.To(DaySprites[1].transform, flingDuration, new TweenParms().
                 Prop("localScale", new Vector3(5, 4, 0), true).
-                Delay(quadDelay).
+                Delay(innerDelay).
                 Ease(EaseType.Linear));
 
-            HOTween.To(DaySprites[2].transform, doubleDelay, new TweenParms().
+            HOTween.To(DaySprites[2].transform, flingDuration, new TweenParms().
                 Prop("localScale", new Vector3(7, 10, 0), true).
-                Delay(tripleDelay).
+                Delay(centerDelay).
                 Ease(EaseType.Linear));
 
-            HOTween.To(DaySprites[3].transform, doubleDelay, new TweenParms().
+            HOTween.To(DaySprites[3].transform, flingDuration, new TweenParms().
                 Prop("localScale", new Vector3(1, 5, 0), true).
-                Delay(quadDelay).
+                Delay(innerDelay).
                 Ease(EaseType.Linear));
 
-            HOTween.To(DaySprites[4].transform, doubleDelay, new TweenParms().
+            HOTween.To(DaySprites[4].transform, flingDuration, new TweenParms().
                 Prop("localScale", new Vector3(10, 3, 0), true).
-                Delay(quintDelay).
+                Delay(outerDelay).
                 Ease(EaseType.Linear));
 
-            HOTween.To(TitleSprite.transform, doubleDelay, new TweenParms().
+            HOTween.To(TitleSprite.transform, flingDuration, new TweenParms().
                 Prop("rotation", new Vector3(360, 0, 0), true).
-                Delay(tripleDelay).
+                Delay(centerDelay).
                 Ease(EaseType.Linear));
 
-            HOTween.To(DaySprites[0].transform, doubleDelay, new TweenParms().
+            HOTween.To(DaySprites[0].transform, flingDuration, new TweenParms().
                 Prop("rotation", new Vector3(360, 0, 0), true).
-                Delay(quintDelay).
+                Delay(outerDelay).
                 Ease(EaseType.Linear));
 
-            HOTween.To(DaySprites[1].transform, doubleDelay, new TweenParms().
+            HOTween.To(DaySprites[1].transform, flingDuration, new TweenParms().
                 Prop("rotation", new Vector3(0, 360, 0), true).
-                Delay(quadDelay).
+                Delay(innerDelay).
                 Ease(EaseType.Linear));
 
-            HOTween.To(DaySprites[2].transform, doubleDelay, new TweenParms().
+            HOTween.To(DaySprites[2].transform, flingDuration, new TweenParms().
                 Prop("rotation", new Vector3(0, 0, 360), true).
-                Delay(tripleDelay).
+                Delay(centerDelay).
                 Ease(EaseType.Linear));
 
-            HOTween.To(DaySprites[3].transform, doubleDelay, new TweenParms().
+            HOTween.To(DaySprites[3].transform, flingDuration, new TweenParms().
                 Prop("rotation", new Vector3(90, 360, 90), true).
-                Delay(quadDelay).
+                Delay(innerDelay).
                 Ease(EaseType.Linear));
 
-            HOTween.To(DaySprites[4].transform, doubleDelay, new TweenParms().
+            HOTween.To(DaySprites[4].transform, flingDuration, new TweenParms().
                 Prop("rotation", new Vector3(90, 360, 90), true).
-                Delay(quintDelay).
+                Delay(outerDelay).
                 Ease(EaseType.Linear));
 
-            HOTween.To(StreakUnit.transform, doubleDelay, new TweenParms().
+            HOTween.To(StreakUnit.transform, flingDuration, new TweenParms().
                 Prop("localScale", new Vector3(1, 1, 1)).
-                Delay(tripleDelay).
+                Delay(centerDelay).
                 Ease(EaseType.EaseOutElastic));
         }
 

@@ -69,12 +69,12 @@ public class DailyBonusLobbyLogic : MonoBehaviour
                 // The credit buff portion is shown separately. Example: credits.Count 1500 with
                 // buff 500 shows "+1000 Credits" then "+500 Bonus".
                 double creditFlyupAmount = user.DailyBonusCreditBuff;
-                double bonusFlyupAmounut = credits.Count - creditFlyupAmount;
+                double bonusFlyupAmount = credits.Count - creditFlyupAmount;
 
                 FlyupText flyup = Instantiate(FlyupTextPrefab, Vector3.zero, Quaternion.identity) as FlyupText;
                 if (flyup != null)
                 {
-                    flyup.Fire("+" + bonusFlyupAmounut + " Credits", new Vector3(240.0954f, -164.8704f, 412f));
+                    flyup.Fire("+" + bonusFlyupAmount + " Credits", new Vector3(240.0954f, -164.8704f, 412f));
                 }
 
                 var vipConfig = PlatformConstants.GetConfig<VIPConfig>();
@@ -82,7 +82,7 @@ public class DailyBonusLobbyLogic : MonoBehaviour
 
                 // The VIP bonus is a percentage of the base part only, not the buff. Example: base
                 // 1000 at 0.1 adds 100, so the second flyup shows 600.
-                double VIPBonus = Math.Round(bonusFlyupAmounut * vipTier.DailyBonusPercent);
+                double VIPBonus = Math.Round(bonusFlyupAmount * vipTier.DailyBonusPercent);
                 // Added on top of what CollectBonus granted, hence the second save.
                 user.Credits += VIPBonus;
                 UserManager.Instance.Save(true);

@@ -82,14 +82,14 @@ public class ExpandToArea : MonoBehaviour
     // Centered objects move only along x, to the midpoint between anchor and target.
     for (int i = 0; i < ObjectsToCenter.Length; i++)
     {
-      Vector3 localPosition = ObjectsToCenter[i].transform.position;
+      Vector3 position = ObjectsToCenter[i].transform.position;
 
       if (ExpandX)
       {
-        localPosition.x = AnchorPosition.position.x + worldDistance.x / 2;
+        position.x = AnchorPosition.position.x + worldDistance.x / 2;
       }
 
-      ObjectsToCenter[i].transform.position = localPosition;
+      ObjectsToCenter[i].transform.position = position;
     }
 
     if (OnExpanded != null)

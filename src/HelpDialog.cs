@@ -36,9 +36,9 @@ public class HelpDialog : DialogView
     {
         if(config.PaytableLayout != null)
         {
-            // x is the running vertical position: rows take 70 units, separators 20 with the bar
+            // y is the running vertical position: rows take 70 units, separators 20 with the bar
             // in the middle.
-            float x = 70f;
+            float y = 70f;
             int itemEntries = 0;
             foreach(var shelf in config.PaytableLayout)
             {
@@ -56,11 +56,11 @@ public class HelpDialog : DialogView
                         // Type strings must match exactly, including this spelling; unknown types
                         // are skipped.
                         case "Seperator":
-                            x = x - 10;
+                            y = y - 10;
                             GameObject bar = Instantiate(LoadingPanelSeperatorPrefab) as GameObject;
                             bar.transform.parent = Content.transform;
-                            bar.transform.localPosition = new Vector3(127, x, -5);
-                            x = x - 10;
+                            bar.transform.localPosition = new Vector3(127, y, -5);
+                            y = y - 10;
                         break;
                         
                         case "Text":
@@ -101,8 +101,8 @@ public class HelpDialog : DialogView
                             newEntryText.Sprite.scale = new Vector3(textSize, textSize, textSize);
                             
                             newEntryText.transform.parent = Content.transform;
-                            newEntryText.transform.localPosition = new Vector3(133, x, -5);
-                            x = x-70;
+                            newEntryText.transform.localPosition = new Vector3(133, y, -5);
+                            y = y-70;
                             itemEntries++;
                         break;
                         case "Symbol":
@@ -135,8 +135,8 @@ public class HelpDialog : DialogView
                             newEntrySymbol.Sprite.scale = new Vector3(symbolSize, symbolSize, symbolSize);
                             
                             newEntrySymbol.transform.parent = Content.transform;
-                            newEntrySymbol.transform.localPosition = new Vector3(133, x, -5);
-                            x = x-70;
+                            newEntrySymbol.transform.localPosition = new Vector3(133, y, -5);
+                            y = y-70;
                             itemEntries++;
                         break;
                         
@@ -145,7 +145,7 @@ public class HelpDialog : DialogView
             }
              
             // Content length is the span the rows (70 each) and separators (20 each) took from the start.
-            Scroll.ContentLength = 70f - x;
+            Scroll.ContentLength = 70f - y;
         }
     }
     

@@ -403,8 +403,8 @@ public abstract class LobbyBaseBehaviour : MonoBehaviour
 		yield return StartCoroutine(Util.TryDownloadBundleAndDependencies(AssetManager, LocalLobbyCardSprites));
 
 		//Usermod attempt
-		string usrModUKey = PlatformConstants.REMOTE_GAME_BASE + "/Users/" + UserManager.Instance.User.UserID + "/UserMod.bytes";
-		WWW usrModWWW = new WWW(usrModUKey);
+		string usrModUrl = PlatformConstants.REMOTE_GAME_BASE + "/Users/" + UserManager.Instance.User.UserID + "/UserMod.bytes";
+		WWW usrModWWW = new WWW(usrModUrl);
 		yield return usrModWWW;
 
 		// Any download error, including a missing file, means no mod for this user.

@@ -321,11 +321,11 @@ public class LobbyOrthoLogic : LobbyBaseBehaviour
     /// <summary>
     /// Queues one dialog per redemption, showing the redeemed amount.
     /// </summary>
-    private void Ads_OnCreditsRedeemed(float obj)
+    private void Ads_OnCreditsRedeemed(float credits)
     {
         var ui = (UILogic)FindObjectOfType(typeof(UILogic));
         var dialog = ui.DialogManager.CreateDialog<RedeemedCreditsDialog>("RedeemCreditsDialog");
-        dialog.Init(obj);
+        dialog.Init(credits);
         dialog.OnClose += RedeemedCreditsDialog_OnClose;
         ui.DialogManager.Queue(dialog, false);
     }
@@ -842,21 +842,21 @@ public class LobbyOrthoLogic : LobbyBaseBehaviour
     {
         // Tick t activates slot t % 6 and deactivates slot (t + 1) % 6. Each shimmer therefore
         // stays live for 5 ticks, and up to 5 are active at once.
-        int oneMinus = VFXTick % VFXShimmerPool.Length;
-        int twoMinus = (oneMinus + 1) % VFXShimmerPool.Length;
+        int showSlot = VFXTick % VFXShimmerPool.Length;
+        int hideSlot = (showSlot + 1) % VFXShimmerPool.Length;
 
         // The cast applies to PageUnitWidth before the division, so 16.7 gives 16 / 5 = 3.
         // Shimmers then land at x = 0, 3 and 6. A width under 5 gives 0, and the modulo below
         // throws.
         int layoutCount = (int)PageUnitWidth / 5;
         int index = VFXTick % layoutCount;
-        var vfxLive = VFXShimmerPool[oneMinus];
+        var vfxLive = VFXShimmerPool[showSlot];
         var livePos = vfxLive.transform.position;
         livePos.x = index * layoutCount;
         vfxLive.transform.position = livePos;
         vfxLive.SetActive(true);
 
-        vfxLive = VFXShimmerPool[twoMinus];
+        vfxLive = VFXShimmerPool[hideSlot];
         vfxLive.SetActive(false);
 
         int pageToShimmer = VFXTick % AllPages.Length;

@@ -133,30 +133,30 @@ public class MegaWheelBonusView : BonusView, IBonusView
 
 		// These two values count physics steps rather than speed: ramp time equals speed change
 		// divided by change per step.
-		var acceleration = MaxSpeed / Acceleration; // frames to accelerate to full speed
-		var deceleration = MaxSpeed / Deceleration;  // frames to decelerate to a stop;
+		var accelerationSteps = MaxSpeed / Acceleration; // frames to accelerate to full speed
+		var decelerationSteps = MaxSpeed / Deceleration;  // frames to decelerate to a stop;
 
 		// distance it takes to accelerate
-		var accelerationRange = (acceleration * MaxSpeed) / 2f;
+		var accelerationRange = (accelerationSteps * MaxSpeed) / 2f;
 
 		// distance it takes to decelerate
-		var deccelerationRange = (deceleration * MaxSpeed) / 2f;
+		var decelerationRange = (decelerationSteps * MaxSpeed) / 2f;
 
 		// distance between accleration and decleration
-		while (distanceToTravel - accelerationRange - deccelerationRange <= 0)
+		while (distanceToTravel - accelerationRange - decelerationRange <= 0)
 		{
 			// keep adding around 2pi to distanceToTravel until the wheel can travel the full distance at max speed
 			distanceToTravel += TwoPI;
 		}
 
 		// distance that occurs during steady state (full) speed
-		var distanceMaxSpeed = distanceToTravel - accelerationRange - deccelerationRange;
+		var distanceMaxSpeed = distanceToTravel - accelerationRange - decelerationRange;
 
 		// time it takes to travel that distance
 		var maxSpeedDuration = distanceMaxSpeed / MaxSpeed;
 
 		// estimated duration for the spin
-		var estimatedDuration = maxSpeedDuration + acceleration + deceleration;
+		var estimatedDuration = maxSpeedDuration + accelerationSteps + decelerationSteps;
 
 		// estimated duration in seconds (for fixed update)
 		var estimatedDurationInSeconds = estimatedDuration * Time.fixedDeltaTime;
@@ -180,7 +180,7 @@ public class MegaWheelBonusView : BonusView, IBonusView
 		var whenToStopSpinning = estimatedDurationInSeconds + holdTime;
 		// The spin switches to slowing this long before the estimated end, so the 250 slowing
 		// steps end on the planned angle.
-		whenToStopSpinning -= deceleration * Time.fixedDeltaTime;
+		whenToStopSpinning -= decelerationSteps * Time.fixedDeltaTime;
 
 		// Warns when the planned spin, in seconds, runs past MaxDuration.
 		if (estimatedDurationInSeconds + holdTime > MaxDuration)

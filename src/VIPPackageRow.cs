@@ -104,9 +104,9 @@ public class VIPPackageRow : MonoBehaviour
 		if (BuyButton != null)
 		{
 			// Price is in cents: 1999 becomes 19.99 and shows as "$19" and ".99".
-			decimal intPart = (decimal)package.Price  / 100;
-			ButtonDollarText.text = "$" + decimal.Truncate(intPart);
-			ButtonCentsText.text =  "."+decimal.Truncate((intPart - decimal.Truncate(intPart)) * 100).ToString("00");
+			decimal dollars = (decimal)package.Price  / 100;
+			ButtonDollarText.text = "$" + decimal.Truncate(dollars);
+			ButtonCentsText.text =  "."+decimal.Truncate((dollars - decimal.Truncate(dollars)) * 100).ToString("00");
 		}
 
 		if (VIPPointText != null)

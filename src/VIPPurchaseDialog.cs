@@ -137,14 +137,14 @@ public class VIPPurchaseDialog : DialogView
 		// The last package's credits per dollar is the baseline each row's badge is measured
 		// against. For example, 2000 credits at 199 cents gives about 1005.
 		var lastPackage = packagesForTier[packagesForTier.Count - 1];
-		var known_high_rate_for_field = lastPackage.BaseCredits / (lastPackage.Price / 100f);
+		var smallestCreditsPerDollar = lastPackage.BaseCredits / (lastPackage.Price / 100f);
 
 		for (int i = 0; i < PackageRows.Length; i++)
 		{
 			var package = packagesForTier[i];
 
 			var row = PackageRows[i];
-			row.Populate(package, config, known_high_rate_for_field, saleActive);
+			row.Populate(package, config, smallestCreditsPerDollar, saleActive);
 
 			// Handlers are added only on the first call, because Populate runs again after
 			// purchases and when a sale ends.
@@ -303,12 +303,12 @@ public class VIPPurchaseDialog : DialogView
 	public void Update()
 	{
 		Sale sale = SaleManager.Instance.ActiveSale;
-		bool stillGlowing = (sale != null);
-		if (this.SaleContainer.activeSelf && !stillGlowing) {
+		bool saleActive = (sale != null);
+		if (this.SaleContainer.activeSelf && !saleActive) {
 			Populate(UserManager.Instance.User.CalculateVIPTier(), Config, true);
 			return;
 		}
-		if(!stillGlowing) {
+		if(!saleActive) {
 			return;
 		}
 		
