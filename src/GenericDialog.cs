@@ -1,13 +1,10 @@
 using UnityEngine;
 
 /// <summary>
-/// Dialog used for very generic stat messages.
+/// Dialog whose background height grows with the title and body text.
 /// </summary>
 public class GenericDialog : DialogView
 {
-    /// <summary>
-    /// Dialog whose background height grows with the title and body text.
-    /// </summary>
     public tk2dSlicedSprite Background;
     public tk2dTextMesh TitleText;
     public tk2dTextMesh BodyText;

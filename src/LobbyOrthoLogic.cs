@@ -561,18 +561,18 @@ public class LobbyOrthoLogic : LobbyBaseBehaviour
 
                 // Collected amount minus the buff. Example: 1000 collected with a 200 buff gives
                 // 800.
-                double vipBonus = resource.Count - creditSum;
+                double bonusFlyupAmount = resource.Count - creditSum;
 
                 var scrollText = Instantiate(FlyupTextPrefab, Vector3.zero, Quaternion.identity) as FlyupText;
                 if (scrollText != null)
                 {
-                    scrollText.Fire("+" + vipBonus + " Credits", new Vector3(240.0954f, -164.8704f, 412.0f));
+                    scrollText.Fire("+" + bonusFlyupAmount + " Credits", new Vector3(240.0954f, -164.8704f, 412.0f));
                 }
 
                 VIPConfig config = PlatformConstants.GetConfig<VIPConfig>();
                 VIPTier tierReward = config.Tiers[VIPUserEx.CalculateVIPTier(user, config.Tiers)];
                 // Rounded to whole credits. Example: 800 at 0.1 adds 80, so creditSum becomes 280.
-                double creditPercentBonus = System.Math.Round(vipBonus * tierReward.DailyBonusPercent);
+                double creditPercentBonus = System.Math.Round(bonusFlyupAmount * tierReward.DailyBonusPercent);
                 user.Credits += creditPercentBonus;
                 creditSum += creditPercentBonus;
 
@@ -581,7 +581,7 @@ public class LobbyOrthoLogic : LobbyBaseBehaviour
                 {
                     // Example: a multiplier of 2 adds (800 + 280) * 1 = 1080, so creditSum becomes
                     // 1360.
-                    multiplierBonus = ((vipBonus + creditSum) * (DailyBonusMultiplier - 1.0f));
+                    multiplierBonus = ((bonusFlyupAmount + creditSum) * (DailyBonusMultiplier - 1.0f));
                     user.Credits += multiplierBonus;
                     creditSum += multiplierBonus;
                 }

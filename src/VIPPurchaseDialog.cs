@@ -181,12 +181,12 @@ public class VIPPurchaseDialog : DialogView
 			BonusPercentText.text = string.Format("{0:p0}", tier.CreditBonusPercent);
 			// The bonus texts start invisible. After 2 s TextAlpha fades them in over 1 s, then
 			// the card pulses to 0.6 and back to 0.5 scale.
-			var pct = BonusPercentText.color;
-			pct.a=0.0f;
-			BonusPercentText.color = pct;
-			pct = BonusTitle.color;
-			pct.a=0.0f;
-			BonusTitle.color = pct;
+			var textColor = BonusPercentText.color;
+			textColor.a=0.0f;
+			BonusPercentText.color = textColor;
+			textColor = BonusTitle.color;
+			textColor.a=0.0f;
+			BonusTitle.color = textColor;
 			
 			var seq = new Sequence();
 			seq.AppendInterval(2.0f);
