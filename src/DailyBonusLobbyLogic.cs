@@ -78,7 +78,7 @@ public class DailyBonusLobbyLogic : MonoBehaviour
                 }
 
                 var vipConfig = PlatformConstants.GetConfig<VIPConfig>();
-                var vipTier = vipConfig.Tiers[VIPUserEx.CalculateVIPTier(user, vipConfig.Tiers)];
+                var vipTier = vipConfig.Tiers[user.CalculateVIPTier(vipConfig.Tiers)];
 
                 // The VIP bonus is a percentage of the base part only, not the buff. Example: base
                 // 1000 at 0.1 adds 100, so the second flyup shows 600.

@@ -107,8 +107,7 @@ public class FBGiftInbox : DialogView
 
         // Handle the request list
         bool noRequests = (requests == null) || (requests.Count == 0);
-        bool addRequest = !noRequests;
-        if (addRequest)
+        if (!noRequests)
         {
             for (int i = 0; i < requests.Count; i++)
             {

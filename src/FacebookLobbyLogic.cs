@@ -63,7 +63,7 @@ public class FacebookLobbyLogic : MonoBehaviour
                 {
                     // The request fetch is asynchronous, so the badge may be gone when the
                     // callback runs.
-                    if (requests != null && GiftBadge != null && GiftBadge.gameObject != null && GiftBadge != null) // in the time it took us to get requests, the badge could have been destroyed.
+                    if (requests != null && GiftBadge != null && GiftBadge.gameObject != null) // in the time it took us to get requests, the badge could have been destroyed.
                         GiftBadge.Show(requests.Count);
                 });
         }

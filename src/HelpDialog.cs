@@ -89,7 +89,7 @@ public class HelpDialog : DialogView
                             {
                                 newEntryText.Sprite.SetSprite(spriteSource, spriteName);
                             }
-                            newEntryText.Sprite.ClipRect = new Rect(0, offset, 1f, 1f*size);
+                            newEntryText.Sprite.ClipRect = new Rect(0, offset, 1f, size);
                             // Scales the sprite to fit a 7.5 box by its width, or by its visible
                             // height when that is larger.
                             float textSize = 7.5000005f/newEntryText.Sprite.GetBounds().size.x;
@@ -125,7 +125,7 @@ public class HelpDialog : DialogView
                             {
                                 newEntrySymbol.Sprite.SetSprite(spriteSource, spriteName);
                             }
-                            newEntrySymbol.Sprite.ClipRect = new Rect(0, offset, 1f, 1f*size);
+                            newEntrySymbol.Sprite.ClipRect = new Rect(0, offset, 1f, size);
                             float symbolSize = 7.5000005f/newEntrySymbol.Sprite.GetBounds().size.x;
                             //Tried to normalize for different textures
                             if(newEntrySymbol.Sprite.GetBounds().size.y * size > newEntrySymbol.Sprite.GetBounds().size.x)

@@ -570,7 +570,7 @@ public class LobbyOrthoLogic : LobbyBaseBehaviour
                 }
 
                 VIPConfig config = PlatformConstants.GetConfig<VIPConfig>();
-                VIPTier tierReward = config.Tiers[VIPUserEx.CalculateVIPTier(user, config.Tiers)];
+                VIPTier tierReward = config.Tiers[user.CalculateVIPTier(config.Tiers)];
                 // Rounded to whole credits. Example: 800 at 0.1 adds 80, so creditSum becomes 280.
                 double creditPercentBonus = System.Math.Round(bonusFlyupAmount * tierReward.DailyBonusPercent);
                 user.Credits += creditPercentBonus;

@@ -30,7 +30,7 @@ public class VIPLobbyLogic : MonoBehaviour
     {
       VIPLoungeButton.OnClick += () =>
       {
-        StatsManager.Instance.LogEvent("vipLobbyEnterClick", new Dictionary<string, object>(), false, 0, false, 0);
+        StatsManager.Instance.LogEvent("vipLobbyEnterClick", new Dictionary<string, object>());
         Application.LoadLevel("VIPLounge");
       };
     }
@@ -42,17 +42,17 @@ public class VIPLobbyLogic : MonoBehaviour
   /// </summary>
   private void OnPurchaseClose()
   {
-    int actualTier = VIPUserEx.CalculateVIPTier(UserManager.Instance.User);
+    int actualTier = UserManager.Instance.User.CalculateVIPTier();
     if (actualTier == VIPCardView.LastVIPTier)
       return;
 
-    StatsManager.Instance.LogEvent("vipLevelUp", new Dictionary<string, object> { { "vipTier", actualTier } }, false, 0, false, 0);
+    StatsManager.Instance.LogEvent("vipLevelUp", new Dictionary<string, object> { { "vipTier", actualTier } });
     VIPCardView.ShowVIPMemberCard();
   }
 
   private void OnPurchaseComplete()
   {
-    VIPCardView.UpdateVIPCard(VIPUserEx.CalculateVIPTier(UserManager.Instance.User));
+    VIPCardView.UpdateVIPCard(UserManager.Instance.User.CalculateVIPTier());
   }
 
   /// <summary>

@@ -26,7 +26,7 @@ public class VisibilityToggle : MonoBehaviour
       {
         for (int i = 0; i < Toggles.Length; i++)
         {
-          Toggles[i].SetActive(i == CurrentState ? true : false);
+          Toggles[i].SetActive(i == CurrentState);
         }
       }
       else
